@@ -149,7 +149,7 @@ public class MySprite : MonoBehaviour{
 			
 			if (transform.position.y < FallY){
 				onTable = false;
-				mainGame.spriteFall(this.gameObject);
+				mainGame.spriteFall(this.gameObject, false);
 				// The one-second delay lets sound and effects finish before the object goes.
 				Destroy(this.gameObject, 1.0f);
 			}

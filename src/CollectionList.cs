@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class CollectionList : MonoBehaviour {
+	
+	/// <summary>
+	/// Called by a CollectionItem when its animation ends.
+	/// </summary>
+	public void OnAniFinished(){
+	}
+}
