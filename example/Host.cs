@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public static class Host
+public static partial class Host
 {
 	static Dictionary<string, Type> types;
 	static Dictionary<string, GameObject> made;
@@ -155,5 +155,17 @@ public static class Host
 		RegisterDialogs();
 		Engine.RegisterScene("loading", BuildLoading);
 		Engine.RegisterScene("scenelist", BuildSceneList);
+		RegisterStore();
+		RegisterStages();
+		RegisterCollection();
+		RegisterScreens();
+		RegisterServer();
 	}
+
+	// Each part of the game registers its scenes, prefabs and outside stand-ins in its own file.
+	static partial void RegisterStore();
+	static partial void RegisterStages();
+	static partial void RegisterCollection();
+	static partial void RegisterScreens();
+	static partial void RegisterServer();
 }
