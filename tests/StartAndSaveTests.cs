@@ -14,7 +14,7 @@ public class StartAndSaveTests
 		Assert.NotNull(core.getSpritePrefab("p_pearl"));
 		Assert.NotNull(core.getSpritePrefab("golden_tb"));
 		Assert.Equal(-1, core.OfflineCoins);
-		Assert.Contains(Engine.Logs, l => l.Contains("logToServer: login"));
+		Assert.Contains(Android.Events, e => e.StartsWith("login2 uid,"));
 		Assert.Equal("f_las_vegas", Play.Sprite("title"));
 		Assert.Equal("dot_1", Play.Sprite("dot0"));
 
