@@ -64,6 +64,15 @@ public static class Program
 		case "show":
 			Show();
 			break;
+		case "bingo":
+			BingoTrigger trigger = Engine.SceneObjects.Select(g => g.GetComponent<BingoTrigger>()).FirstOrDefault(t => t != null && t.gameObject.activeInHierarchy);
+			MySprite piece = trigger == null ? null : Engine.SceneObjects.Select(g => g.GetComponent<MySprite>()).Where(s => s != null && s.isOnTable() && s.gameObject.activeInHierarchy)
+				.OrderBy(s => Math.Abs(s.transform.position.z - trigger.transform.position.z)).FirstOrDefault();
+			if (piece == null)
+				Console.WriteLine("no piece on the table");
+			else
+				trigger.SendMessage("OnTriggerEnter", piece.GetComponent<Collider>());
+			break;
 		case "quit":
 			return false;
 		case "":
