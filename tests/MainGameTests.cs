@@ -57,6 +57,19 @@ public class MainGameTests
 		return string.Join(",", Enumerable.Range(1, 6).Select(i => Play.Find("star" + i) == null ? "-" : Play.Sprite("star" + i) == "game_star1" ? "o" : "x"));
 	}
 
+	static void Fall(MySprite m)
+	{
+		m.transform.position = new Vector3(m.transform.position.x, -1f, m.transform.position.z);
+		Engine.Step();
+	}
+
+	// Owning a prize n times in all five colours gives its buff level n.
+	static void Buff(string prize, int level = 1)
+	{
+		for (int c = 0; c < 5; c++)
+			Core.Instance.addItem(Core.Instance.Config.getSprite(prize), c, level);
+	}
+
 	static string Clip()
 	{
 		return Camera.main.GetComponent<AudioSource>().lastOneShot.name;
@@ -97,5 +110,139 @@ public class MainGameTests
 		game = Enter(keepHelp: true);
 		Assert.False(game.Paused);
 		Assert.Equal(layout, Pieces().Select(p => p.SpriteData.name + p.transform.position + p.ColorIndex).OrderBy(s => s).ToArray());
+	}
+
+	[Fact]
+	public void J06_DropCoin()
+	{
+		Play.Start();
+		MainGame game = Enter();
+		Assert.NotNull(Play.Find("TapHere"));
+		Tap(0.5f, -1.5f);
+		Tap(-1f, 0.3f);
+		Tap(0, -3f);
+		Tap(2f, -1f);
+		Assert.Equal(new[] { "(-1.0, 1.2, -0.2)", "(0.5, 1.2, -1.0)" }, Pieces("coin1").Where(p => p.transform.position.y > 1).Select(p => p.transform.position.ToString()).OrderBy(s => s));
+		Assert.Equal("98", Play.Label("coin_label"));
+		Assert.Equal("o,o,x,x,-,-", Stars());
+		Assert.Null(Play.Find("TapHere"));
+		for (int i = 0; i < 3; i++)
+			Tap(0, -1f);
+		Assert.Equal("96", Play.Label("coin_label"));
+		Engine.Run(4f);
+		Assert.Equal("o,o,o,o,-,-", Stars());
+
+		Core.Instance.Profile.Coins = 0;
+		Tap(0, -1f);
+		Assert.Equal("Out of Coins, would you like to purchase some?", Play.Label("MSBLabel"));
+		Play.Click("BTN_YES");
+		Assert.Equal("outOfCoin", Core.Instance.chargeEntery);
+		Assert.Null(GameObject.FindWithTag("COIN_RUSH_TABLE"));
+		Assert.True(game.Paused);
+		Assert.Equal(4, Pieces("coin1").Count(p => p.transform.position.y > 1));
+	}
+
+	[Fact]
+	public void J07_PusherAndRounds()
+	{
+		Play.Start();
+		Profile p = Core.Instance.Profile;
+		MainGame game = Enter(keepHelp: true);
+		Transform plate = GameObject.Find("pushplate").transform;
+		float z = plate.position.z;
+		Engine.Run(1f);
+		Assert.Equal(z, plate.position.z);
+		Play.Click("HelpInfo(Clone)");
+		int round = (int)F(game, "roundId");
+		List<float> zs = new List<float>();
+		for (int i = 0; i < 400; i++) {
+			Engine.Step();
+			zs.Add(plate.position.z);
+		}
+		Assert.Equal(new[] { -0.5f, 0.74f }, new[] { zs.Min(), zs.Max() }.Select(v => (float)System.Math.Round(v, 2)));
+		Assert.Equal(round + 2, (int)F(game, "roundId"));
+
+		// The meter grows 5, then 6 in a combo; a round without a scoring fall starts again at 5.
+		Program.Command("bingo");
+		Program.Command("bingo");
+		Assert.Equal(511f, p.comboPoint);
+		Engine.Run(8f);
+		Program.Command("bingo");
+		Assert.Equal(516f, p.comboPoint);
+	}
+
+	[Fact]
+	public void J08_CollectPiece()
+	{
+		Play.Start();
+		Core core = Core.Instance;
+		Profile p = core.Profile;
+		MainGame game = Enter();
+		MySprite first = Pieces().OrderBy(m => m.transform.position.z).First();
+		Program.Command("bingo");
+		Assert.False(first.isOnTable());
+		Assert.Equal(new[] { 101, 1 }, new[] { p.Coins, p.Exp });
+		Assert.Equal(505f, p.comboPoint);
+		Assert.Equal("+1", Play.Label("coin_label_new"));
+		Assert.Equal("coin_collect_audio", Clip());
+		Bingo("coin3");
+		Assert.Equal("sc_collect_audio", Clip());
+		Bingo("coin1");
+		Assert.Equal(new[] { 108, 7 }, new[] { p.Coins, p.Exp });
+		Assert.Equal("+8", Play.Label("coin_label_new"));
+		Assert.Equal("new_coin_x2", Play.Get<UILabel>("coin_label_new").bitmapFont.name);
+		Bingo("p_pearl", 2);
+		Bingo("bronze_key");
+		Assert.Equal(new[] { 108, 20, 1, 2 }, new[] { p.Coins, p.Exp, p.getItemCount("p_pearl", 2), p.getItemCount("bronze_key") });
+		Assert.Equal(535f, p.comboPoint);
+		Assert.Equal("prize_collect_audio", Clip());
+		Assert.Equal(new[] { "effect_prize", "effect_bronze_key" }, Engine.SceneObjects.Where(g => g.name == "FallAni").Select(g => g.GetComponent<UISprite>().spriteName));
+		Assert.Equal("p_pearl", core.firstPrize);
+		Assert.Equal("108", Play.Label("coin_label"));
+
+		// Only pieces react to the trigger; the fall animations end, the collected pieces go.
+		Play.Find("bingo_trigger").SendMessage("OnTriggerEnter", Play.Get<Collider>("leftwall"));
+		Engine.Run(1.5f);
+		Assert.Equal(108, p.Coins);
+		Assert.Null(Play.Find("FallAni"));
+		Assert.True(first == null);
+		Assert.Equal(0, (int)F(game, "wave_coins"));
+	}
+
+	[Fact]
+	public void J09_SpecialCoinSkills()
+	{
+		Play.Start();
+		MainGame game = Enter();
+		Bingo("coin3");
+		Assert.NotNull(Play.Find("RedLight"));
+		Bingo("coin4");
+		Assert.Equal(8, Pieces("coin1").Count(m => m.transform.position.y > 1));
+		Bingo("coin7");
+		List<MySprite> gifts = Pieces().Where(m => m.transform.position.y > 1 && m.SpriteData.isType(Config.SpriteType.SPECIAL_COIN)).ToList();
+		Assert.Equal(4, gifts.Count);
+		Assert.DoesNotContain(gifts, m => m.SpriteData.name == "coin7");
+
+		Transform wall = Play.Find("leftwall").transform, plate = Play.Find("pushplate").transform;
+		Bingo("coin5");
+		Bingo("coin6");
+		Assert.Equal("o,o,o,o,o,o", Stars());
+		float min = 0;
+		for (int i = 0; i < 250; i++, Engine.Step())
+			min = System.Math.Min(min, plate.position.z);
+		Assert.Equal(-0.68f, min, 2);
+		Assert.Equal(0f, wall.position.y);
+		Engine.Run(22f);
+		Assert.Equal(-2.4f, wall.position.y);
+		Assert.Equal("o,o,o,o,-,-", Stars());
+
+		// With buff 12 a combo piece may bring a prize; without it never.
+		int prizes = Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.PRIZE));
+		Bingo("combo1");
+		Assert.Equal("combo_collect_audio", Clip());
+		Buff("p_clover", 5);
+		for (int i = 0; i < 8 && Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.PRIZE)) == prizes; i++, Engine.Run(1f))
+			Bingo("combo1");
+		Assert.Equal(prizes + 1, Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.PRIZE)));
 	}
 }
