@@ -245,4 +245,179 @@ public class MainGameTests
 			Bingo("combo1");
 		Assert.Equal(prizes + 1, Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.PRIZE)));
 	}
+
+	[Fact]
+	public void J10_SideFall()
+	{
+		Play.Start();
+		Core core = Core.Instance;
+		Profile p = core.Profile;
+		Enter();
+		MySprite coin = Pieces("coin1")[0];
+		int[] counters = (int[])p.counters.Clone();
+		Fall(coin);
+		Assert.False(coin.isOnTable());
+		Assert.Equal(31f, p.shakePoint);
+		Assert.Equal("coin_out_audio", Clip());
+		// The prize counter waits while two prizes are on the table; the others advance.
+		Assert.Equal(counters.Select((n, i) => i == 0 ? n : n + 1), p.counters);
+		foreach (MySprite prize in Pieces().Where(m => m.SpriteData.isType(Config.SpriteType.PRIZE)))
+			Fall(prize);
+		Assert.Equal(41f, p.shakePoint);
+		Assert.Equal("prize_out_audio", Clip());
+		Assert.Equal(counters[0] + 2, p.counters[0]);
+		Engine.Run(1f);
+		Assert.True(coin == null);
+
+		// Every counter at its last fall: a prize, a collection piece, three boxes and three keys appear.
+		for (int i = 0; i < 8; i++)
+			p.counters[i] = core.getCounterMax(i) - 1;
+		Fall(Pieces("coin1")[0]);
+		Assert.Equal(new int[8], p.counters);
+		Assert.Equal(new[] { "bronze_key", "bronze_tb", "golden_key", "golden_tb", "silver_key", "silver_tb" }, Pieces().Where(m => m.SpriteData.isType(Config.SpriteType.BOX)).Select(m => m.SpriteData.name).OrderBy(n => n));
+		Assert.Single(Pieces(), m => m.SpriteData.isType(Config.SpriteType.PRIZE));
+		Assert.Single(Pieces(), m => m.SpriteData.name.StartsWith("lv_col"));
+		Fall(Pieces("golden_tb")[0]);
+		Assert.Equal(1, p.counters[0]);
+		Assert.Equal(new[] { 0, 1, 0 }, p.counters.Skip(1).Take(3));
+	}
+
+	[Fact]
+	public void J11_PrizesAndCollectionPieces()
+	{
+		Play.Start();
+		Core core = Core.Instance;
+		Profile p = core.Profile;
+		MainGame game = Enter();
+		for (int c = 0; c < 4; c++)
+			core.addItem(core.Config.getSprite("p_coffee"), c);
+		Bingo("p_coffee", 0);
+		Assert.Equal(2, p.getItemCount("p_coffee", 0));
+		Assert.Equal("", core.newPrize);
+		Bingo("p_coffee", 4);
+		Assert.Equal(1, p.getItemCount("p_coffee", 4));
+		Assert.Equal(1, core.getBuffLevel(0));
+		Assert.Equal("p_coffee", core.newPrize);
+
+		Bingo("coin3");
+		Bingo("lv_col3");
+		Assert.Equal(1, p.getItemCount("lv_col3"));
+		Assert.Equal("lv_col3", core.newCollection);
+		Assert.Equal(new[] { "las_vegas", "0" }, new[] { core.PrevScene, core.sceneMessage });
+		Assert.InRange(core.remainDoubleEffect, 15f, 16f);
+		Assert.True(System.IO.File.Exists(Play.SavePath));
+	}
+
+	[Fact]
+	public void J12_LevelUp()
+	{
+		Play.Start();
+		Profile p = Core.Instance.Profile;
+		MainGame game = Enter();
+		p.Exp = 99;
+		Bingo("coin1");
+		Assert.Equal(2, p.Level);
+		Assert.Equal(new[] { "2", "2" }, new[] { Play.Label("levelup_num"), Play.Label("level_label") });
+		Assert.Equal("icon_coin3", Play.Sprite("lvlup_prize_icon"));
+		Assert.True(game.Paused);
+		Assert.Contains(Engine.Logs, l => l.Contains("logToServer: levelup"));
+		Bingo("coin1");
+		Assert.Single(Engine.SceneObjects, g => g.name == "LevelUpUI");
+		Play.Click("levelup_okay");
+		Assert.Null(Play.Find("LevelUpUI"));
+		Assert.False(game.Paused);
+		Assert.NotNull(Play.Find("RedLight"));
+		Assert.True(System.IO.File.Exists(Play.SavePath));
+
+		// Past two thresholds: OK gives level 3's shower, then level 4's dialog raises the coin limit.
+		p.Exp = 460;
+		Bingo("coin1");
+		Assert.Equal("icon_coin4", Play.Sprite("lvlup_prize_icon"));
+		Play.Click("levelup_okay");
+		Assert.Equal(8, Pieces("coin1").Count(m => m.transform.position.y > 1));
+		Assert.Equal("icon_coin_limit", Play.Sprite("lvlup_prize_icon"));
+		Assert.Equal(4, p.Level);
+		Play.Click("levelup_okay");
+		Assert.Equal(55, p.coinLimit);
+		Assert.Null(Play.Find("LevelUpUI"));
+	}
+
+	[Fact]
+	public void J13_Shake()
+	{
+		Play.Start();
+		Profile p = Core.Instance.Profile;
+		MainGame game = Enter();
+		Quaternion view = Camera.main.transform.rotation;
+		Assert.Equal("shake1_anniu_texiao", Play.Get<Animation>("shake_effect").lastPlayed);
+		Play.Click("shake_button");
+		Assert.Equal(0f, p.shakePoint);
+		Assert.Equal("shake_audio", Clip());
+		Assert.All(Pieces(), m => Assert.True(m.rigidbody.velocity.z < 0));
+		Assert.NotEqual(view.x, Camera.main.transform.rotation.x);
+		Assert.Null(Play.Find("shake_effect"));
+		Engine.Run(0.3f);
+		Assert.Equal(view.x, Camera.main.transform.rotation.x);
+		Assert.Equal(0, Engine.Vibrations);
+
+		// Without a level the button does nothing.
+		MySprite coin = Pieces("coin1")[0];
+		Vector3 v = coin.rigidbody.velocity;
+		Play.Click("shake_button");
+		Assert.Equal(v.z, coin.rigidbody.velocity.z);
+		p.shakePoint = 100f;
+		Play.Click("shake_button");
+		Assert.Equal(1, Engine.Vibrations);
+	}
+
+	[Fact]
+	public void J14_Combo()
+	{
+		Play.Start();
+		Profile p = Core.Instance.Profile;
+		Enter();
+		Play.Click("combo_button");
+		Assert.Equal(500f, p.comboPoint);
+		p.comboPoint = 996f;
+		Bingo("coin1");
+		Assert.Equal(1000f, p.comboPoint);
+		Assert.True(Play.Get<Animation>("combo_effect").isPlaying);
+		Play.Click("combo_button");
+		Assert.Equal(0f, p.comboPoint);
+		Assert.Null(Play.Find("combo_effect"));
+		Assert.Equal("combo_in_audio", Clip());
+		Assert.Empty(Pieces("combo1"));
+		Engine.Run(1f);
+		Assert.Equal("(0.0, 2.4, -0.6)", Pieces("combo1").Single().transform.position.ToString());
+	}
+
+	[Fact]
+	public void J16_CoinRegeneration()
+	{
+		Play.Start();
+		Core core = Core.Instance;
+		Profile p = core.Profile;
+		p.Coins = 48;
+		Enter();
+		Assert.InRange(int.Parse(Play.Label("coin_timer_label")), 29, 30);
+		Engine.Run(15f);
+		Assert.InRange(int.Parse(Play.Label("coin_timer_label")), 14, 15);
+		Engine.Run(15f);
+		Assert.Equal("49", Play.Label("coin_label"));
+		Engine.Run(60f);
+		Assert.Equal("50", Play.Label("coin_label"));
+		Assert.Equal("", Play.Label("coin_timer_label"));
+
+		// Offline: one coin a 600 s interval, shown with the welcome and the regeneration rates.
+		p.Coins = 40;
+		Call(core, "calcOfflineCoins", Core.getTimeSeconds() - 1250);
+		Assert.Equal("42", Play.Label("coin_label"));
+		core.GetType().GetField("showedWelcome", Any).SetValue(core, false);
+		core.showWelcome();
+		Assert.StartsWith("You gained 2 Coins while offline!", Play.Label("MSBLabel"));
+		Assert.EndsWith("Offline: 10 Min 0 Sec\nPlaying: 30 Sec\nCoin Regen Limit: 50 Coins", Play.Label("MSBLabel"));
+		// A start time ahead of the clock counts none.
+		Call(core, "calcOfflineCoins", Core.getTimeSeconds() + 5000);
+		Assert.Equal(0, core.OfflineCoins);
+	}
 }
