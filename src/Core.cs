@@ -506,6 +506,7 @@ public class Core : MonoBehaviour {
 			if (pauseTime!=0)
 			{
 				calcOfflineCoins(Math.Max(pauseTime, profile.saveTime));
+				showedWelcome = false;
 				showWelcome();
 				pauseTime = 0;
 				lastGenerateTime = Time.time;

@@ -30,6 +30,7 @@ public static class Android
 		Toasts = new List<string>(), Mails = new List<string>(), Urls = new List<string>(),
 		Errors = new List<string>(), UpdateChecks = new List<string>(), Paid = new List<string>();
 	public static bool BannerShown;
+	public static int Interstitials;
 	public static string RatePrompt;
 
 	// Clears what a run recorded and the run's own choices; Setup and Inventory wait for their use.
@@ -38,6 +39,7 @@ public static class Android
 		foreach (List<string> l in new[] { Events, Notifications, Toasts, Mails, Urls, Errors, UpdateChecks, Paid })
 			l.Clear();
 		BannerShown = payNext = false;
+		Interstitials = 0;
 		RatePrompt = RateChoice = null;
 	}
 
@@ -96,7 +98,7 @@ public static class Android
 	public static void setupAdmob(string bannerId, string interstitialId) { Send("interstitialLoaded", ""); }
 	public static void showAdmob() { BannerShown = true; }
 	public static void hideAdmob() { BannerShown = false; }
-	public static void showInterstitial() { Send("interstitialClosed", ""); }
+	public static void showInterstitial() { Interstitials++; Send("interstitialClosed", ""); }
 
 	// Analytics (Flurry).
 	public static void flurrySetUserId(string id) { Events.Add("userId " + id); }

@@ -44,6 +44,8 @@ public class SmallPartsTests
 		Program.Command("gui Push to get cache dir");
 		string xdg = Environment.GetEnvironmentVariable("XDG_CACHE_HOME");
 		Assert.Equal(string.IsNullOrEmpty(xdg) ? Environment.GetEnvironmentVariable("HOME") + "/.cache" : xdg, Field(screen, "cacheDir"));
+		Program.Command("gui Test222");
+		Assert.Equal("Hello from Java on " + Android.getDeviceModel(), Field(screen, "cacheDir"));
 	}
 
 	[Fact]
