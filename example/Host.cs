@@ -138,7 +138,12 @@ public static partial class Host
 			spec += root + "/dot" + i + ":UISprite\n" + item + ":BoxCollider,UIButton,UIButtonMessage\n"
 				+ item + "/locked:Animation\n" + item + "/locked/lockrope:Animation\n" + item + "/mark:UISprite\n" + item + "/mark/label:UILabel\n";
 		}
+		string old = "ScenList UI Root (2D)/SceneList";
+		spec += old + ":SceneList\n" + old + "/Lasvegas:BoxCollider,UIButtonMessage\n" + old + "/China:BoxCollider,UIButtonMessage\n" + old + "/Egypt:BoxCollider,UIButtonMessage\n";
 		Make("ScenList UI Root (2D)/Camera:Camera\n" + spec);
+		foreach (string stage in new[] { "Lasvegas", "China", "Egypt" })
+			Message(old + "/" + stage, "OnLevelClicked" + stage, old);
+		Get<SceneListDrag>(root + "/list").unlock_audio = Get<AudioSource>(root + "/list").clip = new AudioClip();
 		string[] clicks = { "OnLevelClickedLasvegas", "OnLevelClickedChina", "OnLevelClickedEgypt", "OnLevelClickedJapan" };
 		for (int i = 0; i < names.Length; i++) {
 			Get(items + "/" + names[i]).transform.localPosition = new Vector3(630 * i, 0, 0);
