@@ -302,7 +302,7 @@ public class MainGameTests
 		Bingo("coin3");
 		Bingo("lv_col3");
 		Assert.Equal(1, p.getItemCount("lv_col3"));
-		Assert.Equal("lv_col3", core.newCollection);
+		Assert.True(Play.Get<Animation>("lv_col3").isPlaying);
 		Assert.Equal(new[] { "las_vegas", "0" }, new[] { core.PrevScene, core.sceneMessage });
 		Assert.InRange(core.remainDoubleEffect, 15f, 16f);
 		Assert.True(System.IO.File.Exists(Play.SavePath));

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -15,9 +14,20 @@ public class StageSelectTests
 			Core.Instance.Profile.addItem(prefix + "_col" + i);
 	}
 
-	static bool Loads(string stage)
+	// Stage select's stage button; a new game's help is clicked away.
+	static void Enter(string stage)
 	{
-		return Engine.Logs.Any(l => l.Contains("Level '" + stage + "'"));
+		Play.Click(stage);
+		Engine.Run(0.2f);
+		if (Play.Find("HelpInfo(Clone)") != null)
+			Play.Click("HelpInfo(Clone)");
+	}
+
+	// A piece at the table's front edge, collected.
+	static void Bingo(string name)
+	{
+		Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity);
+		Program.Command("bingo");
 	}
 
 	[Fact]
@@ -33,20 +43,20 @@ public class StageSelectTests
 		Assert.Null(Play.Find("collection_button"));
 		// A locked stage's button does nothing.
 		Play.Click("china");
-		Assert.False(Loads("china"));
+		Assert.Equal("scenelist", Engine.LoadedLevel);
 		Program.Command("drag list -1890");
 		Assert.Equal(new[] { "f_coming_soon", "stage_coming_soon_map", "dot_1" }, new[] { Spr("title"), Spr("map"), Spr("dot4") });
 		Assert.Null(Play.Find("unlock_button"));
 		Program.Command("drag list 2520");
 		Assert.Equal("f_las_vegas", Spr("title"));
 		Play.Click("las_vegas");
-		Engine.Run(0.1f);
-		Assert.True(Loads("las_vegas"));
+		Assert.Equal("las_vegas", Engine.LoadedLevel);
+		Assert.NotNull(Core.Instance.mainGame);
 
 		// The older SceneList loads its stages, locked or not.
 		Play.Start();
 		Play.Click("Egypt");
-		Assert.True(Loads("egypt"));
+		Assert.Equal("egypt", Engine.LoadedLevel);
 	}
 
 	[Fact]
@@ -62,7 +72,7 @@ public class StageSelectTests
 		Assert.True(GameObject.Find("china/locked/lockrope").GetComponent<Animation>().isPlaying);
 		Assert.Equal(1, Play.Get<AudioSource>("list").plays);
 		Assert.True(File.Exists(Play.SavePath));
-		Assert.Contains(Engine.Logs, l => l.Contains("logToServer: use_cash"));
+		Assert.Contains("unlock2 entry,collection,level,1,cash,0", Android.Events);
 		Engine.Run(2f);
 		Assert.Equal("stage_play", Spr("china/mark"));
 		Assert.Null(GameObject.Find("china/mark/label"));
@@ -76,14 +86,23 @@ public class StageSelectTests
 		Play.Click("BTN_YES");
 		Assert.True(core.Profile.stages[2].unlocked);
 		Assert.Equal(50, core.Profile.Cash);
+		Assert.Contains("unlock2 entry,cash,level,1,cash,100+", Android.Events);
 
 		// Without the cash the confirm offers the store; no does nothing.
 		Program.Command("drag list -630");
 		Play.Click("unlock_button");
 		Assert.Equal("You need 130 more Cash, would you like to purchase some?", Play.Label("MSBLabel"));
 		Play.Click("BTN_NO");
+		Assert.Null(Play.Find("Charge UI Root (2D)"));
+		Play.Click("unlock_button");
+		Play.Click("BTN_YES");
+		Assert.NotNull(Play.Find("Charge UI Root (2D)"));
+		Assert.Null(Play.Find("ScenList UI Root (2D)"));
+		Assert.Equal("unlockScene", core.chargeEntery);
+		Play.Click("close_button");
+		Assert.Null(Play.Find("Charge UI Root (2D)"));
+		Assert.Equal("f_japan", Spr("title"));
 		Assert.False(core.Profile.stages[3].unlocked);
-		Assert.NotNull(Play.Find("ScenList UI Root (2D)"));
 	}
 
 	[Fact]
@@ -111,5 +130,48 @@ public class StageSelectTests
 		Play.Click("back");
 		Assert.Equal("scenelist", Engine.LoadedLevel);
 		Assert.Equal("f_china", Spr("title"));
+
+		// From the main game: the new piece plays; too few for egypt (20), so back to the game, its effects going on.
+		Program.Command("drag list 630");
+		Enter("las_vegas");
+		Bingo("coin3");
+		Bingo("lv_col7");
+		Assert.Equal("collection", Engine.LoadedLevel);
+		Assert.True(Play.Get<Animation>("lv_col7").isPlaying);
+		Engine.Run(2f);
+		Play.Click("back");
+		Assert.Equal("las_vegas", Engine.LoadedLevel);
+		Assert.NotNull(Play.Find("RedLight"));
+		// A piece that completes egypt's need unlocks it in stage select.
+		Own("eg", 10);
+		Own("jp", 5);
+		Bingo("lv_col8");
+		Engine.Run(2f);
+		Assert.Equal("scenelist", Engine.LoadedLevel);
+		Assert.Equal("f_egypt", Spr("title"));
+		Assert.True(core.Profile.stages[2].unlocked);
+		Assert.Contains("unlock2 entry,collection,level,1,cash,0", Android.Events);
+	}
+
+	[Fact]
+	public void UnlockPriceAndTheStageAPieceUnlocks()
+	{
+		// Each stage needs ten pieces more than the last; each missing one costs 8 Cash on top of 20.
+		Play.Start();
+		Own("lv", 9);
+		Program.Command("drag list -630");
+		Assert.Equal("28", Text("unlock_button/label"));
+		Program.Command("drag list -630");
+		Assert.Equal("108", Text("unlock_button/label"));
+
+		// With enough for egypt too, a new piece unlocks the first locked stage only.
+		Own("eg", 10);
+		Own("jp", 5);
+		Program.Command("drag list 1260");
+		Enter("las_vegas");
+		Bingo("lv_col10");
+		Engine.Run(2f);
+		Assert.Equal("f_china", Spr("title"));
+		Assert.Equal(new[] { true, false }, new[] { Core.Instance.Profile.stages[1].unlocked, Core.Instance.Profile.stages[2].unlocked });
 	}
 }
