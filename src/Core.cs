@@ -1562,7 +1562,7 @@ public class Core : MonoBehaviour {
 			bool something = false;
 			foreach(SimpleJSON.JSONNode purchaseNode in purchases.Childs) {
 				SimpleJSON.JSONClass purchase = purchaseNode.AsObject;
-				something =  something || processPurchase(purchase);
+				something = processPurchase(purchase) || something;
 			}
 			if (something) {
 				saveGame("iabQueryInventory");

@@ -9,13 +9,19 @@ public class ServicesTests
 {
 	const string Regen = "\n\nCoin regeneration rates:\nOffline: 10 Min 0 Sec\nPlaying: 30 Sec\nCoin Regen Limit: 50 Coins";
 
-	static MainGame Enter(bool keepHelp = false)
+	static MainGame Enter()
 	{
 		Play.Click("las_vegas");
 		Engine.Run(0.2f);
-		if (!keepHelp)
-			Play.Click("HelpInfo(Clone)");
+		Play.Click("HelpInfo(Clone)");
 		return Core.Instance.mainGame;
+	}
+
+	// A piece at the table's front edge, collected.
+	static void Bingo(string name)
+	{
+		Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity, -1);
+		Program.Command("bingo");
 	}
 
 	// The phone sends the game to the background or brings it back.
@@ -34,6 +40,60 @@ public class ServicesTests
 	static void Gui(string label)
 	{
 		Program.Command("gui " + label);
+	}
+
+	[Fact]
+	public void J25_AndroidServices()
+	{
+		Play.Start();
+		Core core = Core.Instance;
+		Profile p = core.Profile;
+		foreach (string e in new[] { "enterGame2", "login2 ", "iabSetup2 " })
+			Assert.Contains(Android.Events, x => x.StartsWith(e));
+		Enter();
+		Assert.True(Android.BannerShown);
+		p.Exp = 99;
+		Bingo("coin1");
+		Assert.False(Android.BannerShown);
+		Play.Click("levelup_okay");
+		Assert.True(Android.BannerShown);
+		p.Coins = 50;
+		Pause(true);
+		Pause(false);
+		Assert.Equal("cancelled", Android.Notifications.Last());
+
+		// Rating: asked once the exp reaches the 70s of a hundred; YES is kept.
+		Android.RateChoice = "YES";
+		p.Level = core.Config.calcLevel(p.Exp = 269);
+		Bingo("coin1");
+		Assert.StartsWith("Like Coin Rush?", Android.RatePrompt);
+		Assert.Equal("YES", p.rating);
+
+		// A save that cannot be written: a toast, and the error goes to the report.
+		string tmp = Path.Combine(Play.DataPath, Const.TEMP_SAVE_FILENAME);
+		Directory.CreateDirectory(tmp);
+		Pause(true);
+		Directory.Delete(tmp);
+		Assert.Equal(new[] { "Save game failed." }, Android.Toasts);
+		Assert.StartsWith("unhandled | unhandled exception | ", Android.Errors.Last());
+
+		// The next start's inventory: prices merged, a pack named by its title, one title unread; owned purchases credited.
+		const string sku = "com.bratator.coinrush.";
+		Android.Inventory = "{\"skus\":{\"a\":{\"productId\":\"" + sku + "cash20\",\"title\":\"20 Cash\",\"price\":\"$1.29\"},"
+			+ "\"b\":{\"productId\":\"" + sku + "coin77\",\"title\":\"77 Coins\",\"price\":\"$2\"},\"c\":{\"productId\":\"" + sku + "gold\",\"title\":\"Gold\"}},"
+			+ "\"purchases\":[" + Android.PurchaseJson(sku + "removead", core.calcPayload(sku + "removead")) + "," + Android.PurchaseJson(sku + "cash20", core.calcPayload(sku + "cash20")) + "]}";
+		Play.Restart();
+		core = Core.Instance;
+		Assert.Equal("$1.29", core.getSkuDetail(sku + "cash20").price);
+		Assert.Equal(77, core.getSkuDetail(sku + "coin77").Coins);
+		Assert.Null(core.getSkuDetail(sku + "gold"));
+		Assert.Contains(Android.Errors, e => e.Contains("invalid sku title: " + sku + "gold"));
+		Assert.Equal(new[] { 1, 30 }, new[] { core.Profile.RemoveAdd, core.Profile.Cash });
+		Play.Click("BTN_OK");
+		Play.Click("BTN_OK");
+		Play.Click("las_vegas");
+		Assert.NotNull(Core.Instance.mainGame);
+		Assert.False(Android.BannerShown);
 	}
 
 	[Fact]
