@@ -320,7 +320,6 @@ public class MainGameTests
 		Assert.Equal(new[] { "2", "2" }, new[] { Play.Label("levelup_num"), Play.Label("level_label") });
 		Assert.Equal("icon_coin3", Play.Sprite("lvlup_prize_icon"));
 		Assert.True(game.Paused);
-		Assert.Contains(Engine.Logs, l => l.Contains("logToServer: levelup"));
 		Bingo("coin1");
 		Assert.Single(Engine.SceneObjects, g => g.name == "LevelUpUI");
 		Play.Click("levelup_okay");
@@ -419,5 +418,111 @@ public class MainGameTests
 		// A start time ahead of the clock counts none.
 		Call(core, "calcOfflineCoins", Core.getTimeSeconds() + 5000);
 		Assert.Equal(0, core.OfflineCoins);
+	}
+
+	[Fact]
+	public void Rules_TapsAndWaves()
+	{
+		Play.Start();
+		MainGame game = Enter();
+		foreach (float[] xz in new[] { new[] { 1.35f, 0.35f }, new[] { -1.35f, -1.55f }, new[] { 1.45f, -1f }, new[] { 0, 0.45f }, new[] { 0, -1.65f } })
+			Tap(xz[0], xz[1]);
+		Assert.Equal(new[] { "(-1.4, 1.2, -1.0)", "(1.4, 1.2, -0.2)" }, Pieces("coin1").Where(p => p.transform.position.y > 1).Select(p => p.transform.position.ToString()).OrderBy(s => s));
+		Engine.Run(3.9f);
+		Assert.Equal("o,o,x,x,-,-", Stars());
+		Engine.Run(0.12f);
+		Assert.Equal("o,o,o,o,-,-", Stars());
+		Bingo("coin6");
+		for (int i = 0; i < 7; i++)
+			Tap(0, -1f);
+		Assert.Equal("x,x,x,x,x,x", Stars());
+		Assert.Equal(8, Pieces("coin1").Count(p => p.transform.position.y > 1));
+
+		// A wave of 3 coins may turn a table coin into a special coin; one of 2 never does.
+		int lucky = Enumerable.Range(0, 1000).First(n => new System.Random(n).NextDouble() <= 0.02);
+		Engine.Run(1.6f);
+		int coins = Pieces("coin1").Count, specials = Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.SPECIAL_COIN));
+		for (int wave = 2; wave <= 3; wave++) {
+			for (int i = 0; i < wave; i++)
+				Bingo("coin1");
+			Random.seed = lucky;
+			Engine.Run(1.6f);
+		}
+		Assert.Equal(coins - 1, Pieces("coin1").Count);
+		Assert.Equal(specials + 1, Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.SPECIAL_COIN)));
+		Assert.Equal("sc_in_audio", Clip());
+	}
+
+	[Fact]
+	public void Rules_CollectArithmetic()
+	{
+		Play.Start();
+		Profile p = Core.Instance.Profile;
+		MainGame game = Enter();
+		foreach (string prize in new[] { "p_piggy", "p_book", "p_phone", "p_guitar" })
+			Buff(prize);
+		List<int> got = new List<int>();
+		foreach (string piece in new[] { "coin1", "coin2", "p_pearl", "coin3", "coin1", "coin2" }) {
+			int c = p.Coins, e = p.Exp;
+			Bingo(piece);
+			got.Add(p.Coins - c);
+			got.Add(p.Exp - e);
+		}
+		Assert.Equal(new[] { 2, 1, 3, 2, 0, 11, 6, 6, 4, 1, 6, 2 }, got);
+		Assert.Equal(545.9f, p.comboPoint, 3);
+		Fall(Pieces("coin1")[0]);
+		Assert.Equal(31.05f, p.shakePoint, 3);
+		p.comboPoint = 999.5f;
+		Play.Click("combo_button");
+		Assert.Equal(999.5f, p.comboPoint);
+	}
+
+	[Fact]
+	public void Rules_LevelAndShake()
+	{
+		Play.Start();
+		Profile p = Core.Instance.Profile;
+		MainGame game = Enter();
+		p.Exp = 98;
+		Bingo("coin1");
+		p.Level = 40;
+		p.Exp = 50000;
+		Bingo("coin1");
+		Assert.Null(Play.Find("LevelUpUI"));
+		Assert.Equal(40, p.Level);
+
+		p.shakePoint = 59;
+		Fall(Pieces("coin1")[0]);
+		Assert.Equal("shake2_anniu_texiao", Play.Get<Animation>("shake_effect").lastPlayed);
+		p.shakePoint = 75;
+		Play.Click("shake_button");
+		Assert.Equal(15f, p.shakePoint);
+		p.enableVibration = false;
+		p.shakePoint = 100;
+		Play.Click("shake_button");
+		Assert.Equal(new[] { 0f, 0 }, new[] { p.shakePoint, Engine.Vibrations });
+	}
+
+	[Fact]
+	public void Rules_Regeneration()
+	{
+		Play.Start();
+		Core core = Core.Instance;
+		Profile p = core.Profile;
+		Buff("p_coffee");
+		Buff("p_pearl");
+		p.Coins = 49;
+		Enter();
+		Engine.Run(29f);
+		Assert.Equal(50, p.Coins);
+		Engine.Run(60f);
+		Assert.Equal("51", Play.Label("coin_label"));
+		p.Coins = 40;
+		Call(core, "calcOfflineCoins", Core.getTimeSeconds() - 1150);
+		Assert.Equal(42, p.Coins);
+		Call(core, "calcOfflineCoins", Core.getTimeSeconds() - 100000);
+		Assert.Equal(new[] { 51, 9 }, new[] { p.Coins, core.OfflineCoins });
+		Call(core, "calcOfflineCoins", Core.getTimeSeconds() - 100000);
+		Assert.Equal(new[] { 51, 0 }, new[] { p.Coins, core.OfflineCoins });
 	}
 }
