@@ -1,6 +1,7 @@
 // The four stage scenes (las_vegas, china, egypt, japan): one builder, only the table's name varies.
 // The camera looks straight down on the table (100 px a unit: screen x = 320 + 100 x, y = 768 + 100 z);
-// the table's top is at y 0, its front edge (the BingoTrigger) at z -4.8, the pusher travels z -0.68..0.74.
+// the table's top is at y 0 (a piece off its side falls below MySprite's -0.8), its front edge (the
+// BingoTrigger) at z -4.8, well ahead of the pusher's travel (z -0.68..0.74).
 using System.Reflection;
 using UnityEngine;
 
@@ -46,41 +47,42 @@ public static partial class Host
 	{
 		string table = "table_" + stage, ui = "Main Scene UI Root (2D)/MainUI", stars = "";
 		for (int i = 1; i <= 6; i++)
-			stars += ui + "/star_bg/star" + i + ":UISprite\n";
-		Make(stars + @"
+			stars += "$ui/star_bg/star" + i + ":UISprite\n";
+		Make((@"
 			Main Camera:Camera,AudioSource,MainGame
-			" + table + @":BoxCollider
-			" + table + @"/pushplate:Rigidbody,BoxCollider,Pusher
-			" + table + @"/leftwall:Rigidbody,BoxCollider
-			" + table + @"/rightwall:Rigidbody,BoxCollider
-			" + table + @"/bingo_trigger:BoxCollider,BingoTrigger
+			$table:BoxCollider
+			$table/pushplate:Rigidbody,BoxCollider,Pusher
+			$table/leftwall:Rigidbody,BoxCollider
+			$table/rightwall:Rigidbody,BoxCollider
+			$table/bingo_trigger:BoxCollider,BingoTrigger
 			RedLight:Light,RedLight
 			TapHere:UISprite
 			TBoxCamera:Camera
 			Main Scene UI Root (2D)/Camera:Camera
 			Main Scene UI Root (2D)/MainSceneUIParent
-			" + ui + @":UIPanel
-			" + ui + @"/coin_label:UILabel
-			" + ui + @"/coin_label_new:UILabel,Animation
-			" + ui + @"/coin_timer_label:UILabel
-			" + ui + @"/cash_label:UILabel
-			" + ui + @"/level_label:UILabel
-			" + ui + @"/exp_label_new:UILabel,Animation
-			" + ui + @"/exp_panel:UIPanel,UIWidget
-			" + ui + @"/shake_panel:UIPanel,UIWidget
-			" + ui + @"/combo_panel:UIPanel,UIWidget
-			" + ui + @"/coin_button:BoxCollider
-			" + ui + @"/cash_button:BoxCollider
-			" + ui + @"/shop_button:BoxCollider
-			" + ui + @"/menu_button:BoxCollider
-			" + ui + @"/combo_button:BoxCollider
-			" + ui + @"/combo_button/combo_effect!:Animation
-			" + ui + @"/shake_button:BoxCollider
-			" + ui + @"/shake_button/shake_effect!:Animation
-			" + ui + @"/star_bg:UISprite
-			" + ui + @"/right_panel
-			" + ui + @"/right_panel/special_offer!:UITexture,BoxCollider
-			" + ui + @"/right_panel/special_offer/timer_label:UILabel,CountTimer");
+			$ui:UIPanel
+			$ui/coin_label:UILabel
+			$ui/coin_label_new:UILabel,Animation
+			$ui/coin_timer_label:UILabel
+			$ui/cash_label:UILabel
+			$ui/level_label:UILabel
+			$ui/exp_label_new:UILabel,Animation
+			$ui/exp_panel:UIPanel,UIWidget
+			$ui/shake_panel:UIPanel,UIWidget
+			$ui/combo_panel:UIPanel,UIWidget
+			$ui/coin_button:BoxCollider
+			$ui/cash_button:BoxCollider
+			$ui/shop_button:BoxCollider
+			$ui/menu_button:BoxCollider
+			$ui/combo_button:BoxCollider
+			$ui/combo_button/combo_effect!:Animation
+			$ui/shake_button:BoxCollider
+			$ui/shake_button/shake_effect!:Animation
+			$ui/star_bg:UISprite
+			" + stars + @"
+			$ui/right_panel
+			$ui/right_panel/special_offer!:UITexture,BoxCollider
+			$ui/right_panel/special_offer/timer_label:UILabel,CountTimer").Replace("$table", table).Replace("$ui", ui));
 		for (int i = 1; i <= 6; i++)
 			Get<UISprite>(ui + "/star_bg/star" + i).width = 60;
 		Get("Main Camera").tag = "MainCamera";

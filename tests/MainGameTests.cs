@@ -139,6 +139,7 @@ public class MainGameTests
 		Assert.Equal("outOfCoin", Core.Instance.chargeEntery);
 		Assert.Null(GameObject.FindWithTag("COIN_RUSH_TABLE"));
 		Assert.True(game.Paused);
+		Assert.NotNull(Play.Find("charge_scrollview"));
 		Assert.Equal(4, Pieces("coin1").Count(p => p.transform.position.y > 1));
 	}
 
