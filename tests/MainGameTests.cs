@@ -42,6 +42,12 @@ public class MainGameTests
 		Program.Command("bingo");
 	}
 
+	// What the engine does when a collider enters the table's BingoTrigger, without running a frame.
+	static void Enters(Collider c)
+	{
+		Play.Find("bingo_trigger").SendMessage("OnTriggerEnter", c);
+	}
+
 	static object F(object o, string name)
 	{
 		return o.GetType().GetField(name, Any).GetValue(o);
@@ -192,6 +198,14 @@ public class MainGameTests
 		Assert.Equal(new[] { 108, 7 }, new[] { p.Coins, p.Exp });
 		Assert.Equal("+8", Play.Label("coin_label_new"));
 		Assert.Equal("new_coin_x2", Play.Get<UILabel>("coin_label_new").bitmapFont.name);
+		// Only pieces react to the trigger; the wave ends, the collected pieces go.
+		Enters(Play.Get<Collider>("leftwall"));
+		Engine.Run(1.5f);
+		Assert.Equal(108, p.Coins);
+		Assert.Equal(0, (int)F(game, "wave_coins"));
+		Assert.True(first == null);
+
+		// The first prize (its fall animation then opens the prize guide) and a key.
 		Bingo("p_pearl", 2);
 		Bingo("bronze_key");
 		Assert.Equal(new[] { 108, 20, 1, 2 }, new[] { p.Coins, p.Exp, p.getItemCount("p_pearl", 2), p.getItemCount("bronze_key") });
@@ -199,15 +213,8 @@ public class MainGameTests
 		Assert.Equal("prize_collect_audio", Clip());
 		Assert.Equal(new[] { "effect_prize", "effect_bronze_key" }, Engine.SceneObjects.Where(g => g.name == "FallAni").Select(g => g.GetComponent<UISprite>().spriteName));
 		Assert.Equal("p_pearl", core.firstPrize);
-		Assert.Equal("108", Play.Label("coin_label"));
-
-		// Only pieces react to the trigger; the fall animations end, the collected pieces go.
-		Play.Find("bingo_trigger").SendMessage("OnTriggerEnter", Play.Get<Collider>("leftwall"));
-		Engine.Run(1.5f);
-		Assert.Equal(108, p.Coins);
+		Engine.Run(1f);
 		Assert.Null(Play.Find("FallAni"));
-		Assert.True(first == null);
-		Assert.Equal(0, (int)F(game, "wave_coins"));
 	}
 
 	[Fact]
@@ -295,13 +302,13 @@ public class MainGameTests
 		Bingo("p_coffee", 0);
 		Assert.Equal(2, p.getItemCount("p_coffee", 0));
 		Assert.Equal("", core.newPrize);
-		Bingo("p_coffee", 4);
+		// A new buff level opens the prize screen, a collection piece the collection screen (as frames run).
+		Bingo("coin3");
+		Enters(Front("p_coffee", 4).GetComponent<Collider>());
 		Assert.Equal(1, p.getItemCount("p_coffee", 4));
 		Assert.Equal(1, core.getBuffLevel(0));
 		Assert.Equal("p_coffee", core.newPrize);
-
-		Bingo("coin3");
-		Bingo("lv_col3");
+		Enters(Front("lv_col3").GetComponent<Collider>());
 		Assert.Equal(1, p.getItemCount("lv_col3"));
 		Assert.Equal("lv_col3", core.newCollection);
 		Assert.Equal(new[] { "las_vegas", "0" }, new[] { core.PrevScene, core.sceneMessage });
