@@ -310,10 +310,12 @@ public class MainGameTests
 		Assert.Equal("p_coffee", core.newPrize);
 		Enters(Front("lv_col3").GetComponent<Collider>());
 		Assert.Equal(1, p.getItemCount("lv_col3"));
-		Assert.True(Play.Get<Animation>("lv_col3").isPlaying);
+		Assert.Equal("lv_col3", core.newCollection);
 		Assert.Equal(new[] { "las_vegas", "0" }, new[] { core.PrevScene, core.sceneMessage });
 		Assert.InRange(core.remainDoubleEffect, 15f, 16f);
 		Assert.True(System.IO.File.Exists(Play.SavePath));
+		Engine.Run(0.1f);
+		Assert.True(Play.Get<Animation>("lv_col3").isPlaying);
 	}
 
 	[Fact]
