@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,12 +9,11 @@ public class ServicesTests
 {
 	const string Regen = "\n\nCoin regeneration rates:\nOffline: 10 Min 0 Sec\nPlaying: 30 Sec\nCoin Regen Limit: 50 Coins";
 
-	static MainGame Enter()
+	static void Enter()
 	{
 		Play.Click("las_vegas");
 		Engine.Run(0.2f);
 		Play.Click("HelpInfo(Clone)");
-		return Core.Instance.mainGame;
 	}
 
 	// A piece at the table's front edge, collected.
@@ -32,14 +31,18 @@ public class ServicesTests
 		Engine.Step();
 	}
 
-	static string[] Pieces()
+	static void Gui(params string[] labels)
 	{
-		return Engine.SceneObjects.Select(g => g.GetComponent<MySprite>()).Where(m => m != null).Select(m => m.SpriteData.name).ToArray();
+		foreach (string l in labels)
+			Program.Command("gui " + l);
 	}
 
-	static void Gui(string label)
+	// The shake/combo button sequence that toggles the debug panel.
+	static void Sequence()
 	{
-		Program.Command("gui " + label);
+		foreach (char c in "csccssscccccsssssssscsscccssssscccccccsccccsssssssss")
+			Play.Find(c == 'c' ? "combo_button" : "shake_button").SendMessage("OnClick");
+		Engine.Step();
 	}
 
 	[Fact]
@@ -92,7 +95,7 @@ public class ServicesTests
 		Play.Click("BTN_OK");
 		Play.Click("BTN_OK");
 		Play.Click("las_vegas");
-		Assert.NotNull(Core.Instance.mainGame);
+		Assert.Equal("las_vegas", Engine.LoadedLevel);
 		Assert.False(Android.BannerShown);
 	}
 
@@ -147,17 +150,14 @@ public class ServicesTests
 		Play.Start();
 		Core core = Core.Instance;
 		Profile p = core.Profile;
-		MainGame game = Enter();
+		Enter();
 		int coins = p.Coins;
 		Gui("+50");
 		Assert.Equal(coins, p.Coins);
 		Assert.Empty(Engine.GuiLabels);
 
-		// The shake/combo sequence opens the panel on Android.
-		const string seq = "csccssscccccsssssssscsscccssssscccccccsccccsssssssss";
-		foreach (char c in seq)
-			Play.Find(c == 'c' ? "combo_button" : "shake_button").SendMessage("OnClick");
-		Engine.Step();
+		// The sequence opens the panel on Android.
+		Sequence();
 		Assert.Contains("MAX: 50", Engine.GuiLabels);
 
 		Gui("COUNTER +100");
@@ -166,23 +166,18 @@ public class ServicesTests
 		Assert.Equal(new[] { coins + 50, 60 }, new[] { p.Coins, p.Cash });
 		Gui("-50");
 		Assert.Equal(new[] { coins, 10 }, new[] { p.Coins, p.Cash });
-		Gui("XP +50");
-		Gui("XP +500");
+		Gui("XP +50", "XP +500");
 		Assert.Equal(new[] { 550, 2 }, new[] { p.Exp, p.Level });
-		Gui("XP -500");
-		Gui("XP -50");
+		Gui("XP -500", "XP -50");
 		Assert.Equal(new[] { 0, 1 }, new[] { p.Exp, p.Level });
 		Play.Click("levelup_okay");
 
-		foreach (string b in new[] { "BOX", "KEY", "Prize", "Collection", "Combo", "TEST" })
-			Gui(b);
+		Gui("BOX", "KEY", "Prize", "Collection", "Combo", "TEST");
 		Engine.Run(1f);
-		string[] got = Pieces();
-		Assert.Contains("golden_tb", got);
-		Assert.Contains("golden_key", got);
-		Assert.Contains("combo1", got);
-		Assert.Contains(got, n => core.Config.getSprite(n).isType(Config.SpriteType.PRIZE));
-		Assert.Contains(got, n => core.Config.getSprite(n).isType(Config.SpriteType.COLLECTION));
+		var got = Engine.SceneObjects.Select(g => g.GetComponent<MySprite>()).Where(m => m != null).Select(m => m.SpriteData).ToList();
+		Assert.Subset(got.Select(d => d.name).ToHashSet(), new HashSet<string> { "golden_tb", "golden_key", "combo1" });
+		Assert.Contains(got, d => d.isType(Config.SpriteType.PRIZE));
+		Assert.Contains(got, d => d.isType(Config.SpriteType.COLLECTION));
 		Assert.Contains(Android.Events, e => e.StartsWith("purchaseCanceled2 sku,com.bratator.coinrush.coin50,"));
 
 		Assert.True(Android.BannerShown);
@@ -190,10 +185,8 @@ public class ServicesTests
 		Assert.False(Android.BannerShown);
 
 		Gui("Shake +10(0)");
-		Assert.Equal(10f, p.shakePoint);
-		Assert.Equal(100f, p.comboPoint);
-		Gui("Shake 1");
-		Gui("Shake 2");
+		Assert.Equal(new[] { 10f, 100f }, new[] { p.shakePoint, p.comboPoint });
+		Gui("Shake 1", "Shake 2");
 		Assert.Equal(0, Engine.Vibrations);
 		Gui("Shake 3");
 		Assert.Equal(1, Engine.Vibrations);
@@ -206,10 +199,8 @@ public class ServicesTests
 		Gui("Save");
 		Assert.True(File.Exists(Play.SavePath));
 
-		// The sequence again closes it.
-		foreach (char c in seq)
-			Play.Find(c == 'c' ? "combo_button" : "shake_button").SendMessage("OnClick");
-		Engine.Step();
+		// Again, it closes.
+		Sequence();
 		Assert.Empty(Engine.GuiLabels);
 		core.xxxEnabled = true;
 		Gui("Exit");
