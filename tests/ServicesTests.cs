@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -207,5 +208,28 @@ public class ServicesTests
 		Assert.True(Engine.QuitRequested);
 		Gui("Reset Game");
 		Assert.False(File.Exists(Play.SavePath));
+	}
+
+	[Fact]
+	public void J30_SmallBehavioursInTheGame()
+	{
+		Play.Start();
+		// A collection piece's model turns 90 degrees a second.
+		Play.Click("collection_button");
+		Play.Click("lv_col1");
+		Transform model = GameObject.Find("CollectionView/collection").transform;
+		Quaternion r = model.localRotation * Quaternion.Euler(new Vector3(0, 90, 0));
+		Engine.Run(1f);
+		Assert.Equal(new[] { r.x, r.y, r.z, r.w }.Select(f => Math.Round(f, 3)), new[] { model.localRotation.x, model.localRotation.y, model.localRotation.z, model.localRotation.w }.Select(f => Math.Round(f, 3)));
+		Play.Click("back");
+		Play.Click("back");
+
+		// The red light of the double effect changes colour each second.
+		Enter();
+		Bingo("coin3");
+		List<Color> seen = new List<Color>();
+		for (int i = 0; i < 6; i++, Engine.Run(1f))
+			seen.Add(Play.Get<Light>("RedLight").color);
+		Assert.Equal(new[] { Color.red, Color.blue, Color.yellow, Color.green, Color.cyan, Color.red }, seen);
 	}
 }
