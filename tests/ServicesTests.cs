@@ -83,9 +83,9 @@ public class ServicesTests
 
 		// The next start's inventory: prices merged, a pack named by its title, one title unread; owned purchases credited.
 		const string sku = "com.bratator.coinrush.";
-		Android.Inventory = "{\"skus\":{\"a\":{\"productId\":\"" + sku + "cash20\",\"title\":\"20 Cash\",\"price\":\"$1.29\"},"
-			+ "\"b\":{\"productId\":\"" + sku + "coin77\",\"title\":\"77 Coins\",\"price\":\"$2\"},\"c\":{\"productId\":\"" + sku + "gold\",\"title\":\"Gold\"}},"
-			+ "\"purchases\":[" + Android.PurchaseJson(sku + "removead", core.calcPayload(sku + "removead")) + "," + Android.PurchaseJson(sku + "cash20", core.calcPayload(sku + "cash20")) + "]}";
+		Android.Inventory = ("{'skus':{'a':{'productId':'#cash20','title':'20 Cash','price':'$1.29'},'b':{'productId':'#coin77','title':'77 Coins'},"
+			+ "'c':{'productId':'#gold','title':'Gold'}},'purchases':[").Replace('\'', '"').Replace("#", sku)
+			+ string.Join(",", new[] { "removead", "cash20" }.Select(k => Android.PurchaseJson(sku + k, core.calcPayload(sku + k)))) + "]}";
 		Play.Restart();
 		core = Core.Instance;
 		Assert.Equal("$1.29", core.getSkuDetail(sku + "cash20").price);
@@ -218,9 +218,10 @@ public class ServicesTests
 		Play.Click("collection_button");
 		Play.Click("lv_col1");
 		Transform model = GameObject.Find("CollectionView/collection").transform;
-		Quaternion r = model.localRotation * Quaternion.Euler(new Vector3(0, 90, 0));
+		Func<Quaternion, string> q = r => $"{r.x:F3} {r.y:F3} {r.z:F3} {r.w:F3}";
+		string turned = q(model.localRotation * Quaternion.Euler(new Vector3(0, 90, 0)));
 		Engine.Run(1f);
-		Assert.Equal(new[] { r.x, r.y, r.z, r.w }.Select(f => Math.Round(f, 3)), new[] { model.localRotation.x, model.localRotation.y, model.localRotation.z, model.localRotation.w }.Select(f => Math.Round(f, 3)));
+		Assert.Equal(turned, q(model.localRotation));
 		Play.Click("back");
 		Play.Click("back");
 

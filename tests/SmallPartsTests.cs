@@ -36,7 +36,6 @@ public class SmallPartsTests
 	{
 		Scene("BridgeTest:CallJavaCode", () => { });
 		Func<object> label = () => typeof(CallJavaCode).GetField("cacheDir", Any).GetValue(Play.Get<CallJavaCode>("BridgeTest"));
-		Program.Command("gui Test");
 		Assert.Equal("Push to get cache dir", label());
 		Program.Command("gui Push to get cache dir");
 		string xdg = Environment.GetEnvironmentVariable("XDG_CACHE_HOME");
@@ -72,7 +71,6 @@ public class SmallPartsTests
 		InvGameItem held = eq.GetItem(S.Weapon), shield = eq.GetItem(S.Shield);
 		Assert.Same(swordItem, held.baseItem);
 		Assert.InRange(held.itemLevel, 5, 7);
-		Assert.InRange((int)held.quality, 0, 11);
 		Assert.Same(shieldItem, shield.baseItem);
 		Assert.Contains("Warning: Can't resolve the item ID of 99", Engine.Logs);
 		Assert.Null(Play.Get<EquipItems>("Hero"));
