@@ -62,4 +62,12 @@ public static class Play
 	{
 		return Get<UISprite>(name).spriteName;
 	}
+
+	// The game server stand-in gives no config (as when offline) unless a test turns it on, so its
+	// SKUs and special offers stay out of the other tests (see tests/ServerTests.cs).
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void ServerConfigOff()
+	{
+		Host.Server.ConfigFails = true;
+	}
 }
