@@ -41,24 +41,87 @@ public class ServerTests
 		return mine();
 	}
 
+	static bool Ready(string id)
+	{
+		Core.SpecialOffer o = Core.Instance.activeOffer;
+		return o != null && o.id == id && o.icon_tex != null && o.msg_tex != null && o.btn_tex != null;
+	}
+
+	// Stage select's stage; the new game's help clicked away.
+	static MainGame Enter(string stage = "las_vegas")
+	{
+		Play.Click(stage);
+		Engine.Run(0.2f);
+		if (Play.Find("HelpInfo(Clone)") != null)
+			Play.Click("HelpInfo(Clone)");
+		return Core.Instance.mainGame;
+	}
+
+	static Transform OfferButton()
+	{
+		return Play.Find("special_offer")?.transform;
+	}
+
+	static void Offer(string button)
+	{
+		Play.Click("special_offer");
+		Play.Click(button);
+		Assert.Null(Play.Find("SpecialOfferDialog(Clone)"));
+		Assert.False(Core.Instance.mainGame.Paused);
+	}
+
 	[Fact]
 	public void J23_ServerConfigAndSpecialOffers()
 	{
 		WithConfig(() => {
 			Core core = Core.Instance;
+			Assert.Contains("serverConfig state,ok", Android.Events);
+			Assert.Equal("12,8", Android.UpdateChecks.Single());
 			Assert.Equal(7, Const.SKUS.Length);
 			Assert.Equal(new[] { "com.bratator.coinrush.cash25", "$0.99" }, new[] { Const.SKUS[0], Const.SKU_PRICES[0] });
 			Assert.Equal(new[] { 25, 330 }, new[] { Const.SKU_CASH[0], Const.SKU_COINS[4] });
 			Assert.Equal(0.5f, Const.CHARGE_SCENE_COIN_DRAG_AMOUNT);
-			Assert.Equal(120, core.getSkuDetail("com.bratator.coinrush.cash120.h").Cash);
 			Assert.Equal(500, core.getSkuDetail("com.bratator.coinrush.starter").Coins);
-			Assert.Equal(200, core.serverConfig["rate_coins"].AsInt);
-			// The spring offer ranks first but its dates are past: the starter offer is picked, its images fetched.
+			// The spring offer ranks first but its dates are past: the starter offer is picked.
 			Assert.Equal(new[] { "spring2011", "starter", "visit" }, core.specialOffers.Select(o => o.id));
+			Assert.True(Ready("starter"));
 			Core.SpecialOffer offer = core.activeOffer;
-			Assert.Equal("starter", offer.id);
-			Assert.True(offer.icon_tex != null && offer.msg_tex != null);
-			Assert.Equal(2 * 24 * 3600, offer.getRemainSeconds());
+
+			// In the game: its button with the timer, and its dialog popped up.
+			MainGame game = Enter();
+			Assert.Same(offer.icon_tex, OfferButton().GetComponent<UITexture>().mainTexture);
+			Assert.Matches("^4[78]:[0-5][0-9]:[0-5][0-9]$", OfferButton().Find("timer_label").GetComponent<UILabel>().text);
+			GameObject dialog = Play.Find("SpecialOfferDialog(Clone)");
+			Assert.Same(offer.msg_tex, dialog.transform.Find("bg").GetComponent<UITexture>().mainTexture);
+			Assert.Same(offer.btn_tex, dialog.transform.Find("btn_buy").GetComponent<UITexture>().mainTexture);
+			Play.Click("blackbg");
+			Assert.False(game.Paused);
+			// Buy goes to billing, which answers canceled: nothing bought, the offer stays.
+			Offer("btn_buy");
+			Assert.Equal("canceled", Logs("purchase", 2).Last()["params"]["state"].Value);
+			Assert.Equal(0, core.Profile.getItemCount("sku-com.bratator.coinrush.starter"));
+			Assert.Same(offer, core.activeOffer);
+
+			// A new session: no popup past its count; two seconds left, its timer's end picks the URL offer.
+			core.Profile.offerTimes["starter"] = Core.getTimeSeconds() - 2 * 24 * 3600 + 2;
+			Play.Restart();
+			Wait(() => Ready("starter"));
+			game = Enter();
+			Assert.Null(Play.Find("SpecialOfferDialog(Clone)"));
+			Assert.Matches("^00:00:0[0-2]$", OfferButton().Find("timer_label").GetComponent<UILabel>().text);
+			Wait(() => Ready("visit") && Play.Find("SpecialOfferDialog(Clone)") != null);
+			Assert.Same(Core.Instance.activeOffer.icon_tex, OfferButton().GetComponent<UITexture>().mainTexture);
+			Assert.False(OfferButton().Find("timer_label").GetComponent<UILabel>().enabled);
+			Play.Click("btn_close");
+			// Its URL opens and is counted; at its limit of two the offer is gone.
+			Offer("btn_buy");
+			Assert.Equal(new[] { "https://www.example.com/news" }, Android.Urls);
+			Assert.Equal(1, Core.Instance.Profile.getItemCount("click-visit"));
+			Assert.NotNull(OfferButton());
+			Offer("btn_buy");
+			Assert.Equal(2, Android.Urls.Count);
+			Assert.Null(Core.Instance.activeOffer);
+			Assert.Null(OfferButton());
 		});
 	}
 
@@ -67,7 +130,7 @@ public class ServerTests
 	{
 		string[] skus = Const.SKUS;
 		Play.Start();
-		Wait(() => Engine.Logs.Any(l => l.Contains("load config failed: 503")));
+		Wait(() => Android.Events.Contains("serverConfig state,ioerror"));
 		Assert.Same(skus, Const.SKUS);
 		Assert.Equal(9, Const.SKUS.Length);
 		Assert.Null(Core.Instance.serverConfig);
@@ -84,19 +147,33 @@ public class ServerTests
 		Assert.Equal("log", login["action"].Value);
 		Assert.Equal("100", login["params"]["coin"].Value);
 
+		// Without the cash, the unlock's confirm opens the store: a purchase there is logged, canceled.
+		Program.Command("drag list -630");
+		Play.Click("unlock_button");
+		Play.Click("BTN_YES");
+		Play.Click("charge_item(Clone)");
+		Assert.Equal(new[] { "start", "canceled" }, Logs("purchase", 2).Select(l => l["params"]["state"].Value));
+		Play.Click("close_button");
+
 		// A stage unlocked for cash logs the cash used; a folder in the way of the save's temp file fails its save.
 		string tmp = Path.Combine(Play.DataPath, Const.TEMP_SAVE_FILENAME);
 		Directory.CreateDirectory(tmp);
 		core.Profile.Cash = 500;
-		Program.Command("drag list -630");
 		Play.Click("unlock_button");
 		Play.Click("BTN_YES");
 		JSONNode cash = Logs("use_cash").Single();
 		Assert.Equal(new[] { "unlock-1", "100", "400" }, new[] { cash["params"]["what"].Value, cash["params"]["price"].Value, cash["params"]["cash"].Value });
 		Assert.Equal("unlockScene", Logs("saveFailed").Single()["params"]["from"].Value);
+		Directory.Delete(tmp);
+
+		// A level up in the game.
+		Enter("china");
+		core.Profile.Exp = 99;
+		core.mainGame.spawnSprite("coin1", new Vector3(0, 0.04f, -4.75f), Quaternion.identity, -1);
+		Program.Command("bingo");
+		Assert.Equal("2", Logs("levelup").Single()["params"]["level"].Value);
 
 		// A save that fails to load is logged and uploaded.
-		Directory.Delete(tmp);
 		Application.Quit();
 		byte[] bad = { 1, 2, 3, 4, 5, 6, 7, 8 };
 		File.WriteAllBytes(Play.SavePath, bad);
