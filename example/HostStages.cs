@@ -39,6 +39,9 @@ public static partial class Host
 				game.tboxFlyPrefab = fly;
 				game.newCointFont = font;
 				game.newCointFontx2 = fontx2;
+				game.treasureBoxPrefab = treasureBox;
+				game.boxAniController = boxAnimator;
+				game.mainMenuPrefab = mainMenu;
 			});
 	}
 
@@ -57,6 +60,8 @@ public static partial class Host
 			RedLight:Light,RedLight
 			TapHere:UISprite
 			TBoxCamera:Camera
+			TBoxCamera/tbox_panel
+			TBoxCamera/tbox_particle!
 			Main Scene UI Root (2D)/Camera:Camera
 			Main Scene UI Root (2D)/MainSceneUIParent
 			" + ui + @":UIPanel
