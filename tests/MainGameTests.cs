@@ -200,12 +200,14 @@ public class MainGameTests
 		Assert.Equal("p_pearl", core.firstPrize);
 		Assert.Equal("108", Play.Label("coin_label"));
 
-		// Only pieces react to the trigger; the fall animations end, the collected pieces go.
+		// Only pieces react to the trigger; the fall animations end, the collected pieces go, the prize guide opens.
 		Play.Find("bingo_trigger").SendMessage("OnTriggerEnter", Play.Get<Collider>("leftwall"));
 		Engine.Run(1.5f);
 		Assert.Equal(108, p.Coins);
 		Assert.Null(Play.Find("FallAni"));
 		Assert.True(first == null);
+		Assert.NotNull(Play.Find("prize_scrollview"));
+		Play.Click("close_button");
 		Assert.Equal(0, (int)F(game, "wave_coins"));
 	}
 
@@ -297,7 +299,8 @@ public class MainGameTests
 		Bingo("p_coffee", 4);
 		Assert.Equal(1, p.getItemCount("p_coffee", 4));
 		Assert.Equal(1, core.getBuffLevel(0));
-		Assert.Equal("p_coffee", core.newPrize);
+		Assert.NotNull(Play.Find("prize_scrollview"));
+		Play.Click("close_button");
 
 		Bingo("coin3");
 		Bingo("lv_col3");

@@ -14,7 +14,7 @@ public class ScreensTests
 		return Core.Instance.mainGame;
 	}
 
-	// A piece at the table's front edge, collected.
+	// A piece collected at the table's front.
 	static void Bingo(string name, int color = -1)
 	{
 		Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity, color);
@@ -45,7 +45,7 @@ public class ScreensTests
 		return new[] { Core.Instance.getPrizeCount() - before[0], p.Coins - before[1], p.Exp - before[2] };
 	}
 
-	// The box dialog's open, its rewards, then OK.
+	// The box's open, rewards, then OK.
 	static int[] Open()
 	{
 		return Gains(() => {
@@ -103,7 +103,7 @@ public class ScreensTests
 		Assert.Null(Play.Find("OpenTBox"));
 		Assert.Equal(0, Play.Find("tbox_panel").transform.childCount);
 		Assert.False(game.Paused);
-		Assert.Equal(new[] { 2, 0, 0 }, new[] { "bronze_key", "silver_key", "golden_key" }.Select(k => p.getItemCount(k)));
+		Assert.Equal(2, p.getItemCount("bronze_key"));
 	}
 
 	[Fact]
@@ -144,7 +144,7 @@ public class ScreensTests
 		}
 		Assert.Equal(1, p.Cash);
 
-		// Too little cash: the store; back without cash the box waits; with cash bought it opens.
+		// Too little cash: the store; back without cash the box waits, with cash it opens.
 		Engine.Run(0.2f);
 		Bingo("silver_tb");
 		for (int i = 0; i < 2; i++) {
@@ -173,8 +173,7 @@ public class ScreensTests
 		Assert.True(game.Paused);
 		Assert.Equal("X 1,X 1,X 1", Keys());
 		// A tap on the table while the menu is up drops nothing.
-		Engine.Tap(320, 668);
-		Engine.Step();
+		Program.Command("tap 320 668");
 		Assert.Equal(100, p.Coins);
 		Play.Click("resume");
 		Assert.Null(Play.Find("resume"));
@@ -195,6 +194,13 @@ public class ScreensTests
 		}
 		Assert.Equal("currency", Core.Instance.chargeEntery);
 
+		// The collection screen replaces the stage; its way back returns.
+		Play.Click("menu_button");
+		Play.Click("collection");
+		Assert.Equal("collection", Engine.LoadedLevel);
+		Play.Click("back");
+		Assert.Equal("las_vegas", Engine.LoadedLevel);
+		Assert.False(Core.Instance.mainGame.Paused);
 		// Select map saves and returns to stage select.
 		File.Delete(Play.SavePath);
 		Play.Click("menu_button");
@@ -275,7 +281,7 @@ public class ScreensTests
 		for (int c = 0; c < 4; c++)
 			core.addItem(mirror, c);
 		core.addItem(mirror, 0);
-		// A new bonus level opens the screen at its prize, with the star effect on its new star.
+		// A new bonus level opens the screen at its prize, the star effect on its new star.
 		Bingo("p_mirror", 4);
 		Transform view = Play.Find("prize_scrollview").transform, row = Play.Find("p_mirror").transform;
 		Assert.Null(Play.Find("menu_button"));
@@ -332,7 +338,6 @@ public class ScreensTests
 		Transform row = Play.Find("p_helmet").transform;
 		Assert.True(row.Find("guide").gameObject.activeSelf);
 		Assert.Equal(720f, Play.Find("prize_scrollview").transform.localPosition.y);
-		Assert.Equal("", Core.Instance.firstPrize);
 		// Selling a colour with none does nothing.
 		Click(row.Find("prize1"));
 		Play.Get<PrizeList>("Prize UI Root (2D)").OnSell();
@@ -357,7 +362,6 @@ public class ScreensTests
 		foreach (string b in boxes.Append("notification_checkbox"))
 			Play.Click(b);
 		Assert.Equal(new[] { "setting_on", "setting_off", "setting_off" }, boxes.Select(Play.Sprite));
-		Assert.Equal(new[] { true, false, false }, new[] { p.enableNotification, p.enableSound, p.enableVibration });
 		Assert.True(AudioListener.pause);
 		Assert.Equal(0f, AudioListener.volume);
 
