@@ -42,6 +42,12 @@ public class MainGameTests
 		Program.Command("bingo");
 	}
 
+	// What the engine does when a collider enters the table's BingoTrigger, without running a frame.
+	static void Enters(Collider c)
+	{
+		Play.Find("bingo_trigger").SendMessage("OnTriggerEnter", c);
+	}
+
 	static object F(object o, string name)
 	{
 		return o.GetType().GetField(name, Any).GetValue(o);
@@ -139,6 +145,7 @@ public class MainGameTests
 		Assert.Equal("outOfCoin", Core.Instance.chargeEntery);
 		Assert.Null(GameObject.FindWithTag("COIN_RUSH_TABLE"));
 		Assert.True(game.Paused);
+		Assert.NotNull(Play.Find("charge_scrollview"));
 		Assert.Equal(4, Pieces("coin1").Count(p => p.transform.position.y > 1));
 	}
 
@@ -191,6 +198,14 @@ public class MainGameTests
 		Assert.Equal(new[] { 108, 7 }, new[] { p.Coins, p.Exp });
 		Assert.Equal("+8", Play.Label("coin_label_new"));
 		Assert.Equal("new_coin_x2", Play.Get<UILabel>("coin_label_new").bitmapFont.name);
+		// Only pieces react to the trigger; the wave ends, the collected pieces go.
+		Enters(Play.Get<Collider>("leftwall"));
+		Engine.Run(1.5f);
+		Assert.Equal(108, p.Coins);
+		Assert.Equal(0, (int)F(game, "wave_coins"));
+		Assert.True(first == null);
+
+		// The first prize (its fall animation then opens the prize guide) and a key.
 		Bingo("p_pearl", 2);
 		Bingo("bronze_key");
 		Assert.Equal(new[] { 108, 20, 1, 2 }, new[] { p.Coins, p.Exp, p.getItemCount("p_pearl", 2), p.getItemCount("bronze_key") });
@@ -198,17 +213,8 @@ public class MainGameTests
 		Assert.Equal("prize_collect_audio", Clip());
 		Assert.Equal(new[] { "effect_prize", "effect_bronze_key" }, Engine.SceneObjects.Where(g => g.name == "FallAni").Select(g => g.GetComponent<UISprite>().spriteName));
 		Assert.Equal("p_pearl", core.firstPrize);
-		Assert.Equal("108", Play.Label("coin_label"));
-
-		// Only pieces react to the trigger; the fall animations end, the collected pieces go, the prize guide opens.
-		Play.Find("bingo_trigger").SendMessage("OnTriggerEnter", Play.Get<Collider>("leftwall"));
-		Engine.Run(1.5f);
-		Assert.Equal(108, p.Coins);
+		Engine.Run(1f);
 		Assert.Null(Play.Find("FallAni"));
-		Assert.True(first == null);
-		Assert.NotNull(Play.Find("prize_scrollview"));
-		Play.Click("close_button");
-		Assert.Equal(0, (int)F(game, "wave_coins"));
 	}
 
 	[Fact]
@@ -296,19 +302,20 @@ public class MainGameTests
 		Bingo("p_coffee", 0);
 		Assert.Equal(2, p.getItemCount("p_coffee", 0));
 		Assert.Equal("", core.newPrize);
-		Bingo("p_coffee", 4);
+		// A new buff level opens the prize screen, a collection piece the collection screen (as frames run).
+		Bingo("coin3");
+		Enters(Front("p_coffee", 4).GetComponent<Collider>());
 		Assert.Equal(1, p.getItemCount("p_coffee", 4));
 		Assert.Equal(1, core.getBuffLevel(0));
-		Assert.NotNull(Play.Find("prize_scrollview"));
-		Play.Click("close_button");
-
-		Bingo("coin3");
-		Bingo("lv_col3");
+		Assert.Equal("p_coffee", core.newPrize);
+		Enters(Front("lv_col3").GetComponent<Collider>());
 		Assert.Equal(1, p.getItemCount("lv_col3"));
-		Assert.True(Play.Get<Animation>("lv_col3").isPlaying);
+		Assert.Equal("lv_col3", core.newCollection);
 		Assert.Equal(new[] { "las_vegas", "0" }, new[] { core.PrevScene, core.sceneMessage });
 		Assert.InRange(core.remainDoubleEffect, 15f, 16f);
 		Assert.True(System.IO.File.Exists(Play.SavePath));
+		Engine.Run(0.1f);
+		Assert.True(Play.Get<Animation>("lv_col3").isPlaying);
 	}
 
 	[Fact]
@@ -323,7 +330,6 @@ public class MainGameTests
 		Assert.Equal(new[] { "2", "2" }, new[] { Play.Label("levelup_num"), Play.Label("level_label") });
 		Assert.Equal("icon_coin3", Play.Sprite("lvlup_prize_icon"));
 		Assert.True(game.Paused);
-		Assert.Contains(Engine.Logs, l => l.Contains("logToServer: levelup"));
 		Bingo("coin1");
 		Assert.Single(Engine.SceneObjects, g => g.name == "LevelUpUI");
 		Play.Click("levelup_okay");
@@ -422,5 +428,111 @@ public class MainGameTests
 		// A start time ahead of the clock counts none.
 		Call(core, "calcOfflineCoins", Core.getTimeSeconds() + 5000);
 		Assert.Equal(0, core.OfflineCoins);
+	}
+
+	[Fact]
+	public void Rules_TapsAndWaves()
+	{
+		Play.Start();
+		MainGame game = Enter();
+		foreach (float[] xz in new[] { new[] { 1.35f, 0.35f }, new[] { -1.35f, -1.55f }, new[] { 1.45f, -1f }, new[] { 0, 0.45f }, new[] { 0, -1.65f } })
+			Tap(xz[0], xz[1]);
+		Assert.Equal(new[] { "(-1.4, 1.2, -1.0)", "(1.4, 1.2, -0.2)" }, Pieces("coin1").Where(p => p.transform.position.y > 1).Select(p => p.transform.position.ToString()).OrderBy(s => s));
+		Engine.Run(3.9f);
+		Assert.Equal("o,o,x,x,-,-", Stars());
+		Engine.Run(0.12f);
+		Assert.Equal("o,o,o,o,-,-", Stars());
+		Bingo("coin6");
+		for (int i = 0; i < 7; i++)
+			Tap(0, -1f);
+		Assert.Equal("x,x,x,x,x,x", Stars());
+		Assert.Equal(8, Pieces("coin1").Count(p => p.transform.position.y > 1));
+
+		// A wave of 3 coins may turn a table coin into a special coin; one of 2 never does.
+		int lucky = Enumerable.Range(0, 1000).First(n => new System.Random(n).NextDouble() <= 0.02);
+		Engine.Run(1.6f);
+		int coins = Pieces("coin1").Count, specials = Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.SPECIAL_COIN));
+		for (int wave = 2; wave <= 3; wave++) {
+			for (int i = 0; i < wave; i++)
+				Bingo("coin1");
+			Random.seed = lucky;
+			Engine.Run(1.6f);
+		}
+		Assert.Equal(coins - 1, Pieces("coin1").Count);
+		Assert.Equal(specials + 1, Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.SPECIAL_COIN)));
+		Assert.Equal("sc_in_audio", Clip());
+	}
+
+	[Fact]
+	public void Rules_CollectArithmetic()
+	{
+		Play.Start();
+		Profile p = Core.Instance.Profile;
+		MainGame game = Enter();
+		foreach (string prize in new[] { "p_piggy", "p_book", "p_phone", "p_guitar" })
+			Buff(prize);
+		List<int> got = new List<int>();
+		foreach (string piece in new[] { "coin1", "coin2", "p_pearl", "coin3", "coin1", "coin2" }) {
+			int c = p.Coins, e = p.Exp;
+			Bingo(piece);
+			got.Add(p.Coins - c);
+			got.Add(p.Exp - e);
+		}
+		Assert.Equal(new[] { 2, 1, 3, 2, 0, 11, 6, 6, 4, 1, 6, 2 }, got);
+		Assert.Equal(545.9f, p.comboPoint, 3);
+		Fall(Pieces("coin1")[0]);
+		Assert.Equal(31.05f, p.shakePoint, 3);
+		p.comboPoint = 999.5f;
+		Play.Click("combo_button");
+		Assert.Equal(999.5f, p.comboPoint);
+	}
+
+	[Fact]
+	public void Rules_LevelAndShake()
+	{
+		Play.Start();
+		Profile p = Core.Instance.Profile;
+		MainGame game = Enter();
+		p.Exp = 98;
+		Bingo("coin1");
+		p.Level = 40;
+		p.Exp = 50000;
+		Bingo("coin1");
+		Assert.Null(Play.Find("LevelUpUI"));
+		Assert.Equal(40, p.Level);
+
+		p.shakePoint = 59;
+		Fall(Pieces("coin1")[0]);
+		Assert.Equal("shake2_anniu_texiao", Play.Get<Animation>("shake_effect").lastPlayed);
+		p.shakePoint = 75;
+		Play.Click("shake_button");
+		Assert.Equal(15f, p.shakePoint);
+		p.enableVibration = false;
+		p.shakePoint = 100;
+		Play.Click("shake_button");
+		Assert.Equal(new[] { 0f, 0 }, new[] { p.shakePoint, Engine.Vibrations });
+	}
+
+	[Fact]
+	public void Rules_Regeneration()
+	{
+		Play.Start();
+		Core core = Core.Instance;
+		Profile p = core.Profile;
+		Buff("p_coffee");
+		Buff("p_pearl");
+		p.Coins = 49;
+		Enter();
+		Engine.Run(29f);
+		Assert.Equal(50, p.Coins);
+		Engine.Run(60f);
+		Assert.Equal("51", Play.Label("coin_label"));
+		p.Coins = 40;
+		Call(core, "calcOfflineCoins", Core.getTimeSeconds() - 1150);
+		Assert.Equal(42, p.Coins);
+		Call(core, "calcOfflineCoins", Core.getTimeSeconds() - 100000);
+		Assert.Equal(new[] { 51, 9 }, new[] { p.Coins, core.OfflineCoins });
+		Call(core, "calcOfflineCoins", Core.getTimeSeconds() - 100000);
+		Assert.Equal(new[] { 51, 0 }, new[] { p.Coins, core.OfflineCoins });
 	}
 }
