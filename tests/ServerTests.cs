@@ -7,14 +7,13 @@ using Xunit;
 
 public class ServerTests
 {
-	// Starts with the server giving its config, waits for the offer's images; restores the built-in tables after.
+	// Starts with the server giving its config; restores the built-in tables after.
 	static void WithConfig(Action body)
 	{
 		object[] tables = { Const.SKUS, Const.SKU_COINS, Const.SKU_CASH, Const.SKU_PRICES, Const.CHARGE_SCENE_COIN_DRAG_AMOUNT };
 		Host.Server.ConfigFails = false;
 		try {
 			Play.Start();
-			Wait(() => Core.Instance.activeOffer?.btn_tex != null);
 			body();
 		} finally {
 			Host.Server.ConfigFails = true;
@@ -57,6 +56,13 @@ public class ServerTests
 		return Core.Instance.mainGame;
 	}
 
+	// A piece placed at the table's front edge and collected.
+	static void Bingo(string name)
+	{
+		Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity, -1);
+		Program.Command("bingo");
+	}
+
 	static Transform OfferButton()
 	{
 		return Play.Find("special_offer")?.transform;
@@ -75,6 +81,7 @@ public class ServerTests
 	{
 		WithConfig(() => {
 			Core core = Core.Instance;
+			Wait(() => Ready("starter"));
 			Assert.Contains("serverConfig state,ok", Android.Events);
 			Assert.Equal("12,8", Android.UpdateChecks.Single());
 			Assert.Equal(7, Const.SKUS.Length);
@@ -82,9 +89,8 @@ public class ServerTests
 			Assert.Equal(new[] { 25, 330 }, new[] { Const.SKU_CASH[0], Const.SKU_COINS[4] });
 			Assert.Equal(0.5f, Const.CHARGE_SCENE_COIN_DRAG_AMOUNT);
 			Assert.Equal(500, core.getSkuDetail("com.bratator.coinrush.starter").Coins);
-			// The spring offer ranks first but its dates are past: the starter offer is picked.
+			// The spring offer ranks first but its dates are past: the starter offer is picked, its images fetched.
 			Assert.Equal(new[] { "spring2011", "starter", "visit" }, core.specialOffers.Select(o => o.id));
-			Assert.True(Ready("starter"));
 			Core.SpecialOffer offer = core.activeOffer;
 
 			// In the game: its button with the timer, and its dialog popped up.
@@ -103,9 +109,9 @@ public class ServerTests
 			Assert.Same(offer, core.activeOffer);
 
 			// A new session: no popup past its count; two seconds left, its timer's end picks the URL offer.
-			core.Profile.offerTimes["starter"] = Core.getTimeSeconds() - 2 * 24 * 3600 + 2;
 			Play.Restart();
 			Wait(() => Ready("starter"));
+			Core.Instance.Profile.offerTimes["starter"] = Core.getTimeSeconds() - 2 * 24 * 3600 + 2;
 			game = Enter();
 			Assert.Null(Play.Find("SpecialOfferDialog(Clone)"));
 			Assert.Matches("^00:00:0[0-2]$", OfferButton().Find("timer_label").GetComponent<UILabel>().text);
@@ -166,11 +172,16 @@ public class ServerTests
 		Assert.Equal("unlockScene", Logs("saveFailed").Single()["params"]["from"].Value);
 		Directory.Delete(tmp);
 
-		// A level up in the game.
+		// In the game: a box opened with its key, then a level up.
 		Enter("china");
+		Bingo("golden_tb");
+		Play.Click("tbox_btn_open");
+		JSONNode box = Logs("tbox").Single();
+		Assert.Equal(new[] { "True", "0" }, new[] { box["params"]["open"].Value, box["params"]["use_cash"].Value });
+		Engine.Run(2.5f);
+		Play.Click("tbox_btn_okay");
 		core.Profile.Exp = 99;
-		core.mainGame.spawnSprite("coin1", new Vector3(0, 0.04f, -4.75f), Quaternion.identity, -1);
-		Program.Command("bingo");
+		Bingo("coin1");
 		Assert.Equal("2", Logs("levelup").Single()["params"]["level"].Value);
 
 		// A save that fails to load is logged and uploaded.
