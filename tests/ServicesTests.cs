@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -66,11 +67,15 @@ public class ServicesTests
 		Pause(false);
 		Assert.Equal("cancelled", Android.Notifications.Last());
 
-		// Rating: asked once the exp reaches the 70s of a hundred; YES is kept.
+		// Rating, asked once the exp reaches the 70s of a hundred, with the server's texts: YES rewarded, thanked later.
+		core.serverConfig = SimpleJSON.JSON.Parse("{'rate_msg':'Rate!','rate_coins':200,'rate_cash':5,'rate_success_msg':'Thanks!'}".Replace('\'', '"')).AsObject;
 		Android.RateChoice = "YES";
 		p.Level = core.Config.calcLevel(p.Exp = 269);
 		Bingo("coin1");
-		Assert.StartsWith("Like Coin Rush?", Android.RatePrompt);
+		Assert.Equal("Rate!", Android.RatePrompt);
+		Assert.Equal(new[] { 252, 15 }, new[] { p.Coins, p.Cash });
+		Engine.Run(5f);
+		Assert.Equal("Thanks!", Play.Label("MSBLabel"));
 		Assert.Equal("YES", p.rating);
 
 		// A save that cannot be written: a toast, and the error goes to the report.
@@ -92,7 +97,7 @@ public class ServicesTests
 		Assert.Equal(77, core.getSkuDetail(sku + "coin77").Coins);
 		Assert.Null(core.getSkuDetail(sku + "gold"));
 		Assert.Contains(Android.Errors, e => e.Contains("invalid sku title: " + sku + "gold"));
-		Assert.Equal(new[] { 1, 30 }, new[] { core.Profile.RemoveAdd, core.Profile.Cash });
+		Assert.Equal(new[] { 1, 35 }, new[] { core.Profile.RemoveAdd, core.Profile.Cash });
 		Play.Click("BTN_OK");
 		Play.Click("BTN_OK");
 		Play.Click("las_vegas");
@@ -232,5 +237,31 @@ public class ServicesTests
 		for (int i = 0; i < 6; i++, Engine.Run(1f))
 			seen.Add(Play.Get<Light>("RedLight").color);
 		Assert.Equal(new[] { Color.red, Color.blue, Color.yellow, Color.green, Color.cyan, Color.red }, seen);
+
+		// An opened box's rewards fly out, growing to full size in a second.
+		Bingo("golden_tb");
+		Play.Click("tbox_btn_open");
+		Engine.Run(1.1f);
+		Transform fly = Play.Find("tbox_fly(Clone)").transform;
+		Engine.Run(0.5f);
+		Assert.InRange(fly.localScale.x, 0.45f, 0.65f);
+		Engine.Run(0.6f);
+		Assert.InRange(fly.localScale.x, 0.97f, 1f);
+		Assert.True(fly.localPosition.y > 0.05f);
+
+		// The offer dialog's timer: hh:mm:ss, and its callback once at zero (on the clock).
+		UITool.showDialog("UI/SpecialOfferDialog");
+		CountTimer timer = Play.Get<CountTimer>("timer_label");
+		int ends = 0;
+		timer.setCallback(() => ends++);
+		timer.setTimeSeconds(90061);
+		Assert.Equal("25:01:01", Play.Label("timer_label"));
+		timer.setTimeSeconds(1);
+		Assert.Equal("00:00:01", Play.Label("timer_label"));
+		for (DateTime end = DateTime.Now.AddSeconds(4); ends == 0 && DateTime.Now < end; Thread.Sleep(50))
+			Engine.Step();
+		Engine.Run(1f);
+		Assert.Equal(1, ends);
+		Assert.Equal("00:00:00", Play.Label("timer_label"));
 	}
 }
