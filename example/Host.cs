@@ -9,6 +9,8 @@ public static partial class Host
 {
 	static Dictionary<string, Type> types;
 	static Dictionary<string, GameObject> made;
+	// The game's tables, for the names of the pieces the scenes and the art are made for.
+	static Config config;
 
 	// Creates the objects a spec names; a path's last part ending in '!' starts inactive.
 	public static GameObject Make(string spec)
@@ -73,6 +75,11 @@ public static partial class Host
 		return go;
 	}
 
+	static Transform Prefab(string spec)
+	{
+		return Engine.Prefab(() => Make(spec)).transform;
+	}
+
 	static void Asset(string path, Func<GameObject> build)
 	{
 		Engine.RegisterResource(path, Engine.Prefab(build));
@@ -81,8 +88,6 @@ public static partial class Host
 	// Blank placeholder art at the paths Core loads it from.
 	static void RegisterArt()
 	{
-		Config config = new Config();
-		config.load();
 		Asset("Models/coin", () => {
 			GameObject coins = new GameObject("coin");
 			foreach (Config.SpriteData sd in config.getSpritesByType(Config.SpriteType.COIN | Config.SpriteType.SPECIAL_COIN))
@@ -156,6 +161,8 @@ public static partial class Host
 	// Registers every scene and asset; the game then starts with the "loading" scene.
 	public static void Register()
 	{
+		config = new Config();
+		config.load();
 		RegisterArt();
 		RegisterDialogs();
 		Engine.RegisterScene("loading", BuildLoading);

@@ -8,8 +8,6 @@ public static partial class Host
 		string root = "Collection UI Root (2D)", list = root + "/collection", grid = list + "/panel/grid";
 		string spec = root + "/Camera:Camera\n" + list + ":CollectionList\n" + list + "/panel:UIPanel,UIDraggablePanel\n" + grid + ":UIGrid\n"
 			+ root + "/CollectionStretch\n" + root + "/CollectionStretch/CollectionView!\n" + root + "/back:BoxCollider,UIButtonMessage\n";
-		Config config = new Config();
-		config.load();
 		foreach (Config.SpriteData sd in config.getSpritesByType(Config.SpriteType.COLLECTION))
 			spec += grid + "/" + sd.name + ":CollectionItem,BoxCollider,Animation\n";
 		Make(spec);

@@ -43,8 +43,6 @@ public static partial class Host
 	{
 		string root = "Prize UI Root (2D)", view = root + "/prize_scrollview";
 		string spec = root + ":PrizeList,AudioSource\n" + root + "/close_button:BoxCollider,UIButtonMessage\n" + view + ":UIPanel,UIDraggablePanel\n";
-		Config config = new Config();
-		config.load();
 		foreach (Config.SpriteData sd in config.getSpritesByType(Config.SpriteType.PRIZE)) {
 			string item = view + "/" + sd.name;
 			spec += item + ":PrizeListItem\n" + item + "/intro_label:UILabel\n" + item + "/price_bg!:UISprite\n"

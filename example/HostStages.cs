@@ -7,11 +7,6 @@ using UnityEngine;
 
 public static partial class Host
 {
-	static Transform Prefab(string spec)
-	{
-		return Engine.Prefab(() => Make(spec)).transform;
-	}
-
 	static partial void RegisterStages()
 	{
 		Transform help = Prefab("HelpInfo:UISprite,BoxCollider,HelpInfo");

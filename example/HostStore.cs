@@ -18,7 +18,7 @@ public static partial class Host
 			+ root + "/panel/close_button:BoxCollider,UIButtonMessage");
 		Message(root + "/panel/close_button", "OnClose", root);
 		Get<UIGrid>(root + "/panel/charge_scrollview").cellWidth = 240;
-		Get<ChargeScene>(root).chargeItemPrefab = Engine.Prefab(() => Make(@"
+		Get<ChargeScene>(root).chargeItemPrefab = Prefab(@"
 			charge_item:ChargeItem,BoxCollider
 			charge_item/price_label:UILabel
 			charge_item/charge_icon:UISprite
@@ -27,6 +27,6 @@ public static partial class Host
 			charge_item/hot!:UISprite
 			charge_item/deal!:UISprite
 			charge_item/extra!:UISprite
-			charge_item/extra/extra_num:UILabel")).transform;
+			charge_item/extra/extra_num:UILabel");
 	}
 }
