@@ -8,16 +8,6 @@ public class MainGameTests
 {
 	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
-	// Stage select's stage button; on a new game the help is clicked away unless kept.
-	static MainGame Enter(string stage = "las_vegas", bool keepHelp = false)
-	{
-		Play.Click(stage);
-		Engine.Run(0.2f);
-		if (!keepHelp && Play.Find("HelpInfo(Clone)") != null)
-			Play.Click("HelpInfo(Clone)");
-		return Core.Instance.mainGame;
-	}
-
 	static List<MySprite> Pieces(string name = null)
 	{
 		return Engine.SceneObjects.Select(g => g.GetComponent<MySprite>()).Where(m => m != null && m.isOnTable() && (name == null || m.SpriteData.name == name)).ToList();
@@ -28,18 +18,6 @@ public class MainGameTests
 	{
 		Engine.Tap(320 + 100 * x, 768 + 100 * z);
 		Engine.Step();
-	}
-
-	// Places a piece at the table's front edge, so `bingo` collects it.
-	static MySprite Front(string name, int color = -1)
-	{
-		return Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity, color).GetComponent<MySprite>();
-	}
-
-	static void Bingo(string name, int color = -1)
-	{
-		Front(name, color);
-		Program.Command("bingo");
 	}
 
 	// What the engine does when a collider enters the table's BingoTrigger, without running a frame.
@@ -88,7 +66,7 @@ public class MainGameTests
 		Core core = Core.Instance;
 		core.Profile.Coins = 20;
 		core.remainDoubleEffect = 3f;
-		MainGame game = Enter(keepHelp: true);
+		MainGame game = Play.Enter(keepHelp: true);
 		Assert.Equal(0, game.SceneId);
 		Assert.Equal(44, Pieces("coin1").Count);
 		Assert.Equal(2, Pieces().Count(p => p.SpriteData.isType(Config.SpriteType.SPECIAL_COIN)));
@@ -113,7 +91,7 @@ public class MainGameTests
 		// Quitting saves the table; the next start restores it, without the help.
 		string[] layout = Pieces().Select(p => p.SpriteData.name + p.transform.position + p.ColorIndex).OrderBy(s => s).ToArray();
 		Play.Restart();
-		game = Enter(keepHelp: true);
+		game = Play.Enter(keepHelp: true);
 		Assert.False(game.Paused);
 		Assert.Equal(layout, Pieces().Select(p => p.SpriteData.name + p.transform.position + p.ColorIndex).OrderBy(s => s).ToArray());
 	}
@@ -122,7 +100,7 @@ public class MainGameTests
 	public void J06_DropCoin()
 	{
 		Play.Start();
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		Assert.NotNull(Play.Find("TapHere"));
 		Tap(0.5f, -1.5f);
 		Tap(-1f, 0.3f);
@@ -154,7 +132,7 @@ public class MainGameTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		MainGame game = Enter(keepHelp: true);
+		MainGame game = Play.Enter(keepHelp: true);
 		Transform plate = GameObject.Find("pushplate").transform;
 		float z = plate.position.z;
 		Engine.Run(1f);
@@ -184,7 +162,7 @@ public class MainGameTests
 		Play.Start();
 		Core core = Core.Instance;
 		Profile p = core.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		MySprite first = Pieces().OrderBy(m => m.transform.position.z).First();
 		Program.Command("bingo");
 		Assert.False(first.isOnTable());
@@ -192,9 +170,9 @@ public class MainGameTests
 		Assert.Equal(505f, p.comboPoint);
 		Assert.Equal("+1", Play.Label("coin_label_new"));
 		Assert.Equal("coin_collect_audio", Clip());
-		Bingo("coin3");
+		Play.Bingo("coin3");
 		Assert.Equal("sc_collect_audio", Clip());
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		Assert.Equal(new[] { 108, 7 }, new[] { p.Coins, p.Exp });
 		Assert.Equal("+8", Play.Label("coin_label_new"));
 		Assert.Equal("new_coin_x2", Play.Get<UILabel>("coin_label_new").bitmapFont.name);
@@ -206,8 +184,8 @@ public class MainGameTests
 		Assert.True(first == null);
 
 		// The first prize (its fall animation then opens the prize guide) and a key.
-		Bingo("p_pearl", 2);
-		Bingo("bronze_key");
+		Play.Bingo("p_pearl", 2);
+		Play.Bingo("bronze_key");
 		Assert.Equal(new[] { 108, 20, 1, 2 }, new[] { p.Coins, p.Exp, p.getItemCount("p_pearl", 2), p.getItemCount("bronze_key") });
 		Assert.Equal(535f, p.comboPoint);
 		Assert.Equal("prize_collect_audio", Clip());
@@ -221,19 +199,19 @@ public class MainGameTests
 	public void J09_SpecialCoinSkills()
 	{
 		Play.Start();
-		MainGame game = Enter();
-		Bingo("coin3");
+		MainGame game = Play.Enter();
+		Play.Bingo("coin3");
 		Assert.NotNull(Play.Find("RedLight"));
-		Bingo("coin4");
+		Play.Bingo("coin4");
 		Assert.Equal(8, Pieces("coin1").Count(m => m.transform.position.y > 1));
-		Bingo("coin7");
+		Play.Bingo("coin7");
 		List<MySprite> gifts = Pieces().Where(m => m.transform.position.y > 1 && m.SpriteData.isType(Config.SpriteType.SPECIAL_COIN)).ToList();
 		Assert.Equal(4, gifts.Count);
 		Assert.DoesNotContain(gifts, m => m.SpriteData.name == "coin7");
 
 		Transform wall = Play.Find("leftwall").transform, plate = Play.Find("pushplate").transform;
-		Bingo("coin5");
-		Bingo("coin6");
+		Play.Bingo("coin5");
+		Play.Bingo("coin6");
 		Assert.Equal("o,o,o,o,o,o", Stars());
 		float min = 0;
 		for (int i = 0; i < 250; i++, Engine.Step())
@@ -246,11 +224,11 @@ public class MainGameTests
 
 		// With buff 12 a combo piece may bring a prize; without it never.
 		int prizes = Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.PRIZE));
-		Bingo("combo1");
+		Play.Bingo("combo1");
 		Assert.Equal("combo_collect_audio", Clip());
 		Buff("p_clover", 5);
 		for (int i = 0; i < 8 && Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.PRIZE)) == prizes; i++, Engine.Run(1f))
-			Bingo("combo1");
+			Play.Bingo("combo1");
 		Assert.Equal(prizes + 1, Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.PRIZE)));
 	}
 
@@ -260,7 +238,7 @@ public class MainGameTests
 		Play.Start();
 		Core core = Core.Instance;
 		Profile p = core.Profile;
-		Enter();
+		Play.Enter();
 		MySprite coin = Pieces("coin1")[0];
 		int[] counters = (int[])p.counters.Clone();
 		Fall(coin);
@@ -296,19 +274,19 @@ public class MainGameTests
 		Play.Start();
 		Core core = Core.Instance;
 		Profile p = core.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		for (int c = 0; c < 4; c++)
 			core.addItem(core.Config.getSprite("p_coffee"), c);
-		Bingo("p_coffee", 0);
+		Play.Bingo("p_coffee", 0);
 		Assert.Equal(2, p.getItemCount("p_coffee", 0));
 		Assert.Equal("", core.newPrize);
 		// A new buff level opens the prize screen, a collection piece the collection screen (as frames run).
-		Bingo("coin3");
-		Enters(Front("p_coffee", 4).GetComponent<Collider>());
+		Play.Bingo("coin3");
+		Enters(Play.Front("p_coffee", 4).GetComponent<Collider>());
 		Assert.Equal(1, p.getItemCount("p_coffee", 4));
 		Assert.Equal(1, core.getBuffLevel(0));
 		Assert.Equal("p_coffee", core.newPrize);
-		Enters(Front("lv_col3").GetComponent<Collider>());
+		Enters(Play.Front("lv_col3").GetComponent<Collider>());
 		Assert.Equal(1, p.getItemCount("lv_col3"));
 		Assert.Equal("lv_col3", core.newCollection);
 		Assert.Equal(new[] { "las_vegas", "0" }, new[] { core.PrevScene, core.sceneMessage });
@@ -323,14 +301,14 @@ public class MainGameTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		p.Exp = 99;
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		Assert.Equal(2, p.Level);
 		Assert.Equal(new[] { "2", "2" }, new[] { Play.Label("levelup_num"), Play.Label("level_label") });
 		Assert.Equal("icon_coin3", Play.Sprite("lvlup_prize_icon"));
 		Assert.True(game.Paused);
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		Assert.Single(Engine.SceneObjects, g => g.name == "LevelUpUI");
 		Play.Click("levelup_okay");
 		Assert.Null(Play.Find("LevelUpUI"));
@@ -340,7 +318,7 @@ public class MainGameTests
 
 		// Past two thresholds: OK gives level 3's shower, then level 4's dialog raises the coin limit.
 		p.Exp = 460;
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		Assert.Equal("icon_coin4", Play.Sprite("lvlup_prize_icon"));
 		Play.Click("levelup_okay");
 		Assert.Equal(8, Pieces("coin1").Count(m => m.transform.position.y > 1));
@@ -356,7 +334,7 @@ public class MainGameTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		Quaternion view = Camera.main.transform.rotation;
 		Assert.Equal("shake1_anniu_texiao", Play.Get<Animation>("shake_effect").lastPlayed);
 		Play.Click("shake_button");
@@ -384,11 +362,11 @@ public class MainGameTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		Enter();
+		Play.Enter();
 		Play.Click("combo_button");
 		Assert.Equal(500f, p.comboPoint);
 		p.comboPoint = 996f;
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		Assert.Equal(1000f, p.comboPoint);
 		Assert.True(Play.Get<Animation>("combo_effect").isPlaying);
 		Play.Click("combo_button");
@@ -407,7 +385,7 @@ public class MainGameTests
 		Core core = Core.Instance;
 		Profile p = core.Profile;
 		p.Coins = 48;
-		Enter();
+		Play.Enter();
 		Assert.InRange(int.Parse(Play.Label("coin_timer_label")), 29, 30);
 		Engine.Run(15f);
 		Assert.InRange(int.Parse(Play.Label("coin_timer_label")), 14, 15);
@@ -434,7 +412,7 @@ public class MainGameTests
 	public void Rules_TapsAndWaves()
 	{
 		Play.Start();
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		foreach (float[] xz in new[] { new[] { 1.35f, 0.35f }, new[] { -1.35f, -1.55f }, new[] { 1.45f, -1f }, new[] { 0, 0.45f }, new[] { 0, -1.65f } })
 			Tap(xz[0], xz[1]);
 		Assert.Equal(new[] { "(-1.4, 1.2, -1.0)", "(1.4, 1.2, -0.2)" }, Pieces("coin1").Where(p => p.transform.position.y > 1).Select(p => p.transform.position.ToString()).OrderBy(s => s));
@@ -442,7 +420,7 @@ public class MainGameTests
 		Assert.Equal("o,o,x,x,-,-", Stars());
 		Engine.Run(0.12f);
 		Assert.Equal("o,o,o,o,-,-", Stars());
-		Bingo("coin6");
+		Play.Bingo("coin6");
 		for (int i = 0; i < 7; i++)
 			Tap(0, -1f);
 		Assert.Equal("x,x,x,x,x,x", Stars());
@@ -454,7 +432,7 @@ public class MainGameTests
 		int coins = Pieces("coin1").Count, specials = Pieces().Count(m => m.SpriteData.isType(Config.SpriteType.SPECIAL_COIN));
 		for (int wave = 2; wave <= 3; wave++) {
 			for (int i = 0; i < wave; i++)
-				Bingo("coin1");
+				Play.Bingo("coin1");
 			Random.seed = lucky;
 			Engine.Run(1.6f);
 		}
@@ -468,13 +446,13 @@ public class MainGameTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		foreach (string prize in new[] { "p_piggy", "p_book", "p_phone", "p_guitar" })
 			Buff(prize);
 		List<int> got = new List<int>();
 		foreach (string piece in new[] { "coin1", "coin2", "p_pearl", "coin3", "coin1", "coin2" }) {
 			int c = p.Coins, e = p.Exp;
-			Bingo(piece);
+			Play.Bingo(piece);
 			got.Add(p.Coins - c);
 			got.Add(p.Exp - e);
 		}
@@ -492,12 +470,12 @@ public class MainGameTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		p.Exp = 98;
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		p.Level = 40;
 		p.Exp = 50000;
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		Assert.Null(Play.Find("LevelUpUI"));
 		Assert.Equal(40, p.Level);
 
@@ -522,7 +500,7 @@ public class MainGameTests
 		Buff("p_coffee");
 		Buff("p_pearl");
 		p.Coins = 49;
-		Enter();
+		Play.Enter();
 		Engine.Run(29f);
 		Assert.Equal(50, p.Coins);
 		Engine.Run(60f);

@@ -63,6 +63,29 @@ public static class Play
 		return Get<UISprite>(name).spriteName;
 	}
 
+	// Stage select's stage button; on a new game the help is clicked away unless kept.
+	public static MainGame Enter(string stage = "las_vegas", bool keepHelp = false)
+	{
+		Click(stage);
+		Engine.Run(0.2f);
+		if (!keepHelp && Find("HelpInfo(Clone)") != null)
+			Click("HelpInfo(Clone)");
+		return Core.Instance.mainGame;
+	}
+
+	// Places a piece at the table's front edge, so `bingo` collects it.
+	public static MySprite Front(string name, int color = -1)
+	{
+		return Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity, color).GetComponent<MySprite>();
+	}
+
+	// A piece placed at the table's front edge and collected.
+	public static void Bingo(string name, int color = -1)
+	{
+		Front(name, color);
+		Program.Command("bingo");
+	}
+
 	// The game server stand-in gives no config (as when offline) unless a test turns it on, so its
 	// SKUs and special offers stay out of the other tests (see tests/ServerTests.cs).
 	[System.Runtime.CompilerServices.ModuleInitializer]

@@ -5,22 +5,6 @@ using Xunit;
 
 public class ScreensTests
 {
-	static MainGame Enter()
-	{
-		Play.Click("las_vegas");
-		Engine.Run(0.2f);
-		if (Play.Find("HelpInfo(Clone)") != null)
-			Play.Click("HelpInfo(Clone)");
-		return Core.Instance.mainGame;
-	}
-
-	// A piece collected at the table's front.
-	static void Bingo(string name, int color = -1)
-	{
-		Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity, color);
-		Program.Command("bingo");
-	}
-
 	static void Click(Transform t)
 	{
 		t.gameObject.SendMessage("OnClick");
@@ -60,13 +44,13 @@ public class ScreensTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		MainGame game = Enter();
-		Bingo("bronze_key");
-		Bingo("silver_tb");
+		MainGame game = Play.Enter();
+		Play.Bingo("bronze_key");
+		Play.Bingo("silver_tb");
 		Assert.Equal("icon_silver_key", Play.Sprite("key_icon"));
 		Assert.Equal("X 2,X 1,X 1", Keys());
 		Assert.True(game.Paused);
-		Bingo("golden_tb");
+		Play.Bingo("golden_tb");
 		Assert.Single(Engine.SceneObjects, g => g.name == "OpenTBox");
 
 		// With its key (one used) the box opens, its rewards fly out; OK gives the exp.
@@ -111,12 +95,12 @@ public class ScreensTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		Enter();
+		Play.Enter();
 		// By kind: golden two prizes, silver one, bronze at most one; coins and exp in the kind's range.
-		Bingo("golden_tb");
+		Play.Bingo("golden_tb");
 		int[] g = Open();
 		Engine.Run(0.2f);
-		Bingo("bronze_tb");
+		Play.Bingo("bronze_tb");
 		int[] b = Open();
 		Assert.Equal(2, g[0]);
 		Assert.InRange(g[1], 30, 50);
@@ -133,7 +117,7 @@ public class ScreensTests
 		for (int i = 0; i < 3; i++) {
 			Engine.Run(0.2f);
 			int cash = p.Cash;
-			Bingo(kinds[i] + "_tb");
+			Play.Bingo(kinds[i] + "_tb");
 			Play.Click("tbox_btn_open");
 			Assert.Contains("use " + prices[i] + " Cash", Play.Label("MSBLabel"));
 			Play.Click("BTN_YES");
@@ -146,7 +130,7 @@ public class ScreensTests
 
 		// Too little cash: the store; back without cash the box waits, with cash it opens.
 		Engine.Run(0.2f);
-		Bingo("silver_tb");
+		Play.Bingo("silver_tb");
 		for (int i = 0; i < 2; i++) {
 			Play.Click("tbox_btn_open");
 			Assert.StartsWith("You don't have a key and have not enough Cash", Play.Label("MSBLabel"));
@@ -168,7 +152,7 @@ public class ScreensTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		Play.Click("menu_button");
 		Assert.True(game.Paused);
 		Assert.Equal("X 1,X 1,X 1", Keys());
@@ -224,7 +208,7 @@ public class ScreensTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		Play.Click("shop_button");
 		Assert.Null(Play.Find("menu_button"));
 		Assert.Equal(new[] { "keybox 1 icon_cash 10", "prizebox 2 icon_cash 12", "coinbox 3 icon_cash 4", "golden_key 4 icon_cash 6", "silver_key 5 icon_cash 2", "bronze_key 6 icon_cash 1" },
@@ -276,13 +260,13 @@ public class ScreensTests
 		Play.Start();
 		Core core = Core.Instance;
 		Profile p = core.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		Config.SpriteData mirror = core.Config.getSprite("p_mirror");
 		for (int c = 0; c < 4; c++)
 			core.addItem(mirror, c);
 		core.addItem(mirror, 0);
 		// A new bonus level opens the screen at its prize, the star effect on its new star.
-		Bingo("p_mirror", 4);
+		Play.Bingo("p_mirror", 4);
 		Transform view = Play.Find("prize_scrollview").transform, row = Play.Find("p_mirror").transform;
 		Assert.Null(Play.Find("menu_button"));
 		Assert.Equal(13, view.childCount);
@@ -330,9 +314,9 @@ public class ScreensTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		Enter();
+		Play.Enter();
 		// The first prize ever opens the screen after its fall animation, with the guide on its row.
-		Bingo("p_helmet", 1);
+		Play.Bingo("p_helmet", 1);
 		Assert.Null(Play.Find("prize_scrollview"));
 		Engine.Run(1f);
 		Transform row = Play.Find("p_helmet").transform;
@@ -354,7 +338,7 @@ public class ScreensTests
 	{
 		Play.Start();
 		Profile p = Core.Instance.Profile;
-		MainGame game = Enter();
+		MainGame game = Play.Enter();
 		Play.Click("menu_button");
 		Play.Click("setting");
 		string[] boxes = { "notification_checkbox", "sound_checkbox", "vibrate_checkbox" };

@@ -46,23 +46,6 @@ public class ServerTests
 		return o != null && o.id == id && o.icon_tex != null && o.msg_tex != null && o.btn_tex != null;
 	}
 
-	// Stage select's stage; the new game's help clicked away.
-	static MainGame Enter(string stage = "las_vegas")
-	{
-		Play.Click(stage);
-		Engine.Run(0.2f);
-		if (Play.Find("HelpInfo(Clone)") != null)
-			Play.Click("HelpInfo(Clone)");
-		return Core.Instance.mainGame;
-	}
-
-	// A piece placed at the table's front edge and collected.
-	static void Bingo(string name)
-	{
-		Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity, -1);
-		Program.Command("bingo");
-	}
-
 	static Transform OfferButton()
 	{
 		return Play.Find("special_offer")?.transform;
@@ -94,7 +77,7 @@ public class ServerTests
 			Core.SpecialOffer offer = core.activeOffer;
 
 			// In the game: its button with the timer, and its dialog popped up.
-			MainGame game = Enter();
+			MainGame game = Play.Enter();
 			Assert.Same(offer.icon_tex, OfferButton().GetComponent<UITexture>().mainTexture);
 			Assert.Matches("^4[78]:[0-5][0-9]:[0-5][0-9]$", OfferButton().Find("timer_label").GetComponent<UILabel>().text);
 			GameObject dialog = Play.Find("SpecialOfferDialog(Clone)");
@@ -112,7 +95,7 @@ public class ServerTests
 			Play.Restart();
 			Wait(() => Ready("starter"));
 			Core.Instance.Profile.offerTimes["starter"] = Core.getTimeSeconds() - 2 * 24 * 3600 + 2;
-			game = Enter();
+			game = Play.Enter();
 			Assert.Null(Play.Find("SpecialOfferDialog(Clone)"));
 			Assert.Matches("^00:00:0[0-2]$", OfferButton().Find("timer_label").GetComponent<UILabel>().text);
 			Wait(() => Ready("visit") && Play.Find("SpecialOfferDialog(Clone)") != null);
@@ -173,15 +156,15 @@ public class ServerTests
 		Directory.Delete(tmp);
 
 		// In the game: a box opened with its key, then a level up.
-		Enter("china");
-		Bingo("golden_tb");
+		Play.Enter("china");
+		Play.Bingo("golden_tb");
 		Play.Click("tbox_btn_open");
 		JSONNode box = Logs("tbox").Single();
 		Assert.Equal(new[] { "True", "0" }, new[] { box["params"]["open"].Value, box["params"]["use_cash"].Value });
 		Engine.Run(2.5f);
 		Play.Click("tbox_btn_okay");
 		core.Profile.Exp = 99;
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		Assert.Equal("2", Logs("levelup").Single()["params"]["level"].Value);
 
 		// A save that fails to load is logged and uploaded.

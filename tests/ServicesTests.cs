@@ -16,15 +16,8 @@ public class ServicesTests
 
 	static void Enter()
 	{
-		Play.Click("las_vegas");
-		Engine.Run(0.2f);
+		Play.Enter("las_vegas", true);
 		Play.Click("HelpInfo(Clone)");
-	}
-
-	static void Bingo(string name)
-	{
-		Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity, -1);
-		Program.Command("bingo");
 	}
 
 	// The phone sends the game to the background or back.
@@ -60,7 +53,7 @@ public class ServicesTests
 		Enter();
 		Assert.True(Android.BannerShown);
 		p.Exp = 99;
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		Assert.False(Android.BannerShown);
 		Play.Click("levelup_okay");
 		Assert.True(Android.BannerShown);
@@ -73,7 +66,7 @@ public class ServicesTests
 		core.serverConfig = SimpleJSON.JSON.Parse("{'rate_msg':'Rate!','rate_coins':200,'rate_cash':5,'rate_success_msg':'Thanks!'}".Replace('\'', '"')).AsObject;
 		Android.RateChoice = "YES";
 		p.Level = core.Config.calcLevel(p.Exp = 269);
-		Bingo("coin1");
+		Play.Bingo("coin1");
 		Assert.Equal("Rate!", Android.RatePrompt);
 		Assert.Equal(new[] { 252, 15 }, new[] { p.Coins, p.Cash });
 		Engine.Run(5f);
@@ -227,14 +220,14 @@ public class ServicesTests
 
 		// The double effect's red light: a colour a second.
 		Enter();
-		Bingo("coin3");
+		Play.Bingo("coin3");
 		List<Color> seen = new List<Color>();
 		for (int i = 0; i < 6; i++, Engine.Run(1f))
 			seen.Add(Play.Get<Light>("RedLight").color);
 		Assert.Equal(new[] { Color.red, Color.blue, Color.yellow, Color.green, Color.cyan, Color.red }, seen);
 
 		// An opened box's rewards fly out, full size in a second.
-		Bingo("golden_tb");
+		Play.Bingo("golden_tb");
 		Play.Click("tbox_btn_open");
 		Engine.Run(1.1f);
 		Transform fly = Play.Find("tbox_fly(Clone)").transform;

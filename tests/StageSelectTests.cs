@@ -14,22 +14,6 @@ public class StageSelectTests
 			Core.Instance.Profile.addItem(prefix + "_col" + i);
 	}
 
-	// Stage select's stage button; a new game's help is clicked away.
-	static void Enter(string stage)
-	{
-		Play.Click(stage);
-		Engine.Run(0.2f);
-		if (Play.Find("HelpInfo(Clone)") != null)
-			Play.Click("HelpInfo(Clone)");
-	}
-
-	// A piece at the table's front edge, collected.
-	static void Bingo(string name)
-	{
-		Core.Instance.mainGame.spawnSprite(name, new Vector3(0, 0.04f, -4.75f), Quaternion.identity);
-		Program.Command("bingo");
-	}
-
 	[Fact]
 	public void J02_StageSelect()
 	{
@@ -133,9 +117,9 @@ public class StageSelectTests
 
 		// From the main game: the new piece plays; too few for egypt (20), so back to the game, its effects going on.
 		Program.Command("drag list 630");
-		Enter("las_vegas");
-		Bingo("coin3");
-		Bingo("lv_col7");
+		Play.Enter("las_vegas");
+		Play.Bingo("coin3");
+		Play.Bingo("lv_col7");
 		Assert.Equal("collection", Engine.LoadedLevel);
 		Assert.True(Play.Get<Animation>("lv_col7").isPlaying);
 		Engine.Run(2f);
@@ -145,7 +129,7 @@ public class StageSelectTests
 		// A piece that completes egypt's need unlocks it in stage select.
 		Own("eg", 10);
 		Own("jp", 5);
-		Bingo("lv_col8");
+		Play.Bingo("lv_col8");
 		Engine.Run(2f);
 		Assert.Equal("scenelist", Engine.LoadedLevel);
 		Assert.Equal("f_egypt", Spr("title"));
@@ -168,8 +152,8 @@ public class StageSelectTests
 		Own("eg", 10);
 		Own("jp", 5);
 		Program.Command("drag list 1260");
-		Enter("las_vegas");
-		Bingo("lv_col10");
+		Play.Enter("las_vegas");
+		Play.Bingo("lv_col10");
 		Engine.Run(2f);
 		Assert.Equal("f_china", Spr("title"));
 		Assert.Equal(new[] { true, false }, new[] { Core.Instance.Profile.stages[1].unlocked, Core.Instance.Profile.stages[2].unlocked });
