@@ -28,6 +28,7 @@ public static class Program
 	{
 		string[] w = line.Trim().Split(' ', 2);
 		string arg = w.Length > 1 ? w[1] : "";
+		Engine.StartNew();
 		switch (w[0]) {
 		case "click":
 			GameObject go = Find(arg);

@@ -1297,6 +1297,7 @@ public class Core : MonoBehaviour {
 				
 				stage += "g";
 				byte[] hash = md5.ComputeHash(data);
+				data[data.Length-1] ^= 117;
 				stage += "h";
 				
 				// write to file

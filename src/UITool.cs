@@ -181,6 +181,6 @@ public class UITool {
 			}
 		};
 		
-		lbt.GetComponent<CountTimer>().setCallback(closeDialog);
+		lbt.GetComponent<CountTimer>().setCallback(delegate(){ UIEventListener.Get(go2).onClick(go2); });
 	}
 }

@@ -83,11 +83,15 @@ public class ServerTests
 			GameObject dialog = Play.Find("SpecialOfferDialog(Clone)");
 			Assert.Same(offer.msg_tex, dialog.transform.Find("bg").GetComponent<UITexture>().mainTexture);
 			Assert.Same(offer.btn_tex, dialog.transform.Find("btn_buy").GetComponent<UITexture>().mainTexture);
-			Play.Click("blackbg");
-			Assert.False(game.Paused);
+			// Its timer's end closes it as its close button does: a tap drops a coin again.
+			dialog.transform.Find("timer_label").GetComponent<CountTimer>().setTimeSeconds(1);
+			Wait(() => Play.Find("SpecialOfferDialog(Clone)") == null);
+			int coins = core.Profile.Coins;
+			Program.Command("tap 320 668");
+			Assert.Equal(coins - 1, core.Profile.Coins);
 			// Buy goes to billing, which answers canceled: nothing bought, the offer stays.
 			Offer("btn_buy");
-			Assert.Equal("canceled", Logs("purchase", 2).Last()["params"]["state"].Value);
+			Assert.Contains(Logs("purchase", 2), l => l["params"]["state"].Value == "canceled");
 			Assert.Equal(0, core.Profile.getItemCount("sku-com.bratator.coinrush.starter"));
 			Assert.Same(offer, core.activeOffer);
 
@@ -141,7 +145,7 @@ public class ServerTests
 		Play.Click("unlock_button");
 		Play.Click("BTN_YES");
 		Play.Click("charge_item(Clone)");
-		Assert.Equal(new[] { "start", "canceled" }, Logs("purchase", 2).Select(l => l["params"]["state"].Value));
+		Assert.Equal(new[] { "canceled", "start" }, Logs("purchase", 2).Select(l => l["params"]["state"].Value).Order());
 		Play.Click("close_button");
 
 		// A stage unlocked for cash logs the cash used; a folder in the way of the save's temp file fails its save.

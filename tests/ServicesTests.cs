@@ -259,10 +259,10 @@ public class ServicesTests
 		Engine.LoadScene("parts");
 	}
 
-	static InvGameItem Shown(string slot)
+	static string Shown(string slot)
 	{
-		UIItemSlot s = Play.Get<UIItemSlot>(slot);
-		return (InvGameItem)s.GetType().GetProperty("observedItem", Any).GetValue(s);
+		UISprite icon = Play.Get<UIItemSlot>(slot).icon;
+		return icon.enabled ? icon.spriteName : null;
 	}
 
 	static string Child(string point)
@@ -288,7 +288,7 @@ public class ServicesTests
 	public void J29_InventoryExamples()
 	{
 		GameObject sword = Engine.Prefab(() => new GameObject("sword"));
-		InvBaseItem swordItem = new InvBaseItem { id16 = 1, slot = S.Weapon, minItemLevel = 5, maxItemLevel = 7, attachment = sword };
+		InvBaseItem swordItem = new InvBaseItem { id16 = 1, iconName = "sword", slot = S.Weapon, minItemLevel = 5, maxItemLevel = 7, attachment = sword };
 		InvBaseItem shieldItem = new InvBaseItem { id16 = 2, slot = S.Shield, attachment = Engine.Prefab(() => new GameObject("shield")) };
 		Scene(@"
 			Items:InvDatabase
@@ -298,13 +298,18 @@ public class ServicesTests
 			Random:BoxCollider,EquipRandomItem
 			Loose:BoxCollider,EquipRandomItem,UIEquipmentSlot
 			Weapon:BoxCollider,UIEquipmentSlot
-			Bag:BoxCollider,UIStorageSlot,UIItemStorage", () => {
+			Bag:BoxCollider,UIStorageSlot,UIItemStorage
+			Weapon/icon:UISprite
+			Loose/icon:UISprite
+			Bag/icon:UISprite", () => {
 			Get<InvDatabase>("Items").items.AddRange(new[] { swordItem, shieldItem });
 			Get<EquipItems>("Hero").itemIDs = new[] { 1, 99, 2 };
 			Get<InvAttachmentPoint>("Hero/hand").slot = Get<UIEquipmentSlot>("Weapon").slot = Get<UIEquipmentSlot>("Loose").slot = S.Weapon;
 			Get<InvAttachmentPoint>("Hero/arm").slot = S.Shield;
 			Get<EquipRandomItem>("Random").equipment = Get<UIEquipmentSlot>("Weapon").equipment = Get<InvEquipment>("Hero");
 			Get<UIStorageSlot>("Bag").storage = Get<UIItemStorage>("Bag");
+			foreach (string slot in new[] { "Weapon", "Loose", "Bag" })
+				Get<UIItemSlot>(slot).icon = Get<UISprite>(slot + "/icon");
 		});
 		Engine.Run(0.1f);
 		InvEquipment eq = Play.Get<InvEquipment>("Hero");
@@ -319,19 +324,19 @@ public class ServicesTests
 		Play.Click("Loose");
 		Assert.True(eq.GetItem(S.Weapon) != held ^ eq.GetItem(S.Shield) != shield);
 
-		// Slots show their item; a click picks it up, another takes it; one without equipment hands it back.
-		held = Shown("Weapon");
-		Assert.Same(eq.GetItem(S.Weapon), held);
+		// Slots show their item's icon; a click picks it up, another takes it; one without equipment hands it back.
+		held = eq.GetItem(S.Weapon);
+		Assert.Equal("sword", Shown("Weapon"));
 		Play.Click("Weapon");
 		Assert.Null(Shown("Weapon"));
 		Assert.Null(Child("hand"));
 		Play.Click("Loose");
 		Assert.Null(Shown("Loose"));
 		Play.Click("Bag");
-		Assert.Same(held, Shown("Bag"));
+		Assert.Equal("sword", Shown("Bag"));
 		Play.Click("Bag");
 		Play.Click("Weapon");
-		Assert.Same(held, Shown("Weapon"));
+		Assert.Same(held, eq.GetItem(S.Weapon));
 		Assert.Equal("sword(Clone)", Child("hand"));
 
 		// The same prefab keeps the child; none removes it.

@@ -46,6 +46,16 @@ public class StartAndSaveTests
 		Assert.Equal(new[] { 321, 45, 60, 3, 3 }, new[] { p.Coins, p.Cash, p.Exp, p.Level, p.getItemCount("p_pearl", 2) });
 		Assert.True(p.stages[3].unlocked);
 		Assert.False(p.stages[2].unlocked);
+		Assert.DoesNotContain(Android.Events, e => e.Contains("checkFailed"));
+
+		// A save whose checksum does not match is reported and still loads.
+		Application.Quit();
+		byte[] save = File.ReadAllBytes(Play.SavePath);
+		save[save.Length - 1] ^= 1;
+		File.WriteAllBytes(Play.SavePath, save);
+		Play.Start(true);
+		Assert.Contains("loadFailed3 reason,checkFailed", Android.Events);
+		Assert.Equal(321, Core.Instance.Profile.Coins);
 
 		// A save too short to hold its checksum fails to load: the backup is used, with its message.
 		Core.Instance.Profile.Coins = 500;

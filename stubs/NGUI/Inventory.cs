@@ -12,6 +12,7 @@ public class InvBaseItem
 	public int minItemLevel = 1;
 	public int maxItemLevel = 50;
 	public GameObject attachment;
+	public string iconName = "";
 }
 
 public class InvGameItem
@@ -134,6 +135,17 @@ public abstract class UIItemSlot : MonoBehaviour
 
 	protected abstract InvGameItem observedItem { get; }
 	protected abstract InvGameItem Replace (InvGameItem item);
+
+	/// <summary>Shows the observed item's icon each frame, hidden while the slot is empty.</summary>
+	public UISprite icon;
+
+	void Update ()
+	{
+		InvBaseItem bi = (observedItem != null) ? observedItem.baseItem : null;
+		if (icon == null) return;
+		icon.enabled = (bi != null);
+		if (bi != null) icon.spriteName = bi.iconName;
+	}
 
 	/// <summary>Swaps the held item with the slot's.</summary>
 	protected void OnClick () { mHeld = Replace(mHeld); }

@@ -160,16 +160,7 @@ namespace UnityEngine
 				GameObject.Find(m.name)?.SendMessage(m.method, m.arg);
 			now += FrameTime;
 			GuiLabels.Clear();
-			List<Behaviour> all = new List<Behaviour>();
-			foreach (GameObject go in objects.ToArray())
-				foreach (Component c in go.components)
-					if (c is Behaviour b)
-						all.Add(b);
-			foreach (Behaviour b in all)
-				if (!b.started && Live(b)) {
-					b.started = true;
-					Call(b, "Start");
-				}
+			List<Behaviour> all = StartNew();
 			RunAll(all, "FixedUpdate");
 			RunAll(all, "Update");
 			foreach (Pending p in invokes.Where(i => i.due <= now + 1e-4).OrderBy(i => i.due).ToList())
@@ -185,6 +176,22 @@ namespace UnityEngine
 			foreach (Pending l in pendingLoads)
 				LoadNow(l);
 			ClearInput();
+		}
+
+		// Start for every live behaviour that has not had it, as before a frame's input; returns all behaviours.
+		public static List<Behaviour> StartNew()
+		{
+			List<Behaviour> all = new List<Behaviour>();
+			foreach (GameObject go in objects.ToArray())
+				foreach (Component c in go.components)
+					if (c is Behaviour b)
+						all.Add(b);
+			foreach (Behaviour b in all)
+				if (!b.started && Live(b)) {
+					b.started = true;
+					Call(b, "Start");
+				}
+			return all;
 		}
 
 		static void ClearInput()
