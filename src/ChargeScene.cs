@@ -60,7 +60,7 @@ public class ChargeScene : MonoBehaviour
                 // The row already exists here, so once ad removal is owned it is destroyed instead
                 // of shown.
                 if (core.Profile.RemoveAdd != 0) {
-                    GameObject.Destroy(chargeItemGo);
+                    NGUITools.Destroy(chargeItemGo);
                     continue;
                 }
                 chargeItemGo.transform.FindChild("charge_icon").gameObject.SetActive(false);

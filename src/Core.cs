@@ -998,8 +998,8 @@ public class Core : MonoBehaviour {
 				serverLogSeq = (int)getTimeSeconds();
 			} else {
 				int seq = (int)getTimeSeconds();
-				if (seq == serverLogSeq) {
-					serverLogSeq = seq + 1;
+				if (seq <= serverLogSeq) {
+					serverLogSeq = serverLogSeq + 1;
 				} else {
 					serverLogSeq = seq;
 				}
@@ -1118,7 +1118,7 @@ public class Core : MonoBehaviour {
 							if (!fromBackup) {
 									stage += "t";
 									try {
-											FileStream backup = File.Open (getBackupPath (), FileMode.Create);
+											using FileStream backup = File.Open (getBackupPath (), FileMode.Create);
 											stage += "u";
 											backup.Write (data, 0, data.Length);
 											stage += "v";

@@ -861,7 +861,7 @@ public class MainGame : MonoBehaviour
 		MySprite ms = sprite.GetComponent<MySprite>();
 		sprites.Remove(sprite);
 		if (bingo) {
-			Random.seed = (int)Time.time;
+			Random.seed = (int)Time.time ^ Random.Range(int.MinValue, int.MaxValue);
 			int coin = ms.SpriteData.coin;
 			Config.SpriteData sd = ms.SpriteData;
 			if (sd.isType(Config.SpriteType.COIN | Config.SpriteType.SPECIAL_COIN) && sd.name != "coin2") {

@@ -305,7 +305,9 @@ public class PrizeList : MonoBehaviour {
 	/// </summary>
 	public void OnClose(){
 		NGUITools.Destroy(this.gameObject);
-		core.mainGame.restoreUI();
+		if (core.mainGame != null){
+			core.mainGame.restoreUI();
+		}
 		if (dataChanged){
 			core.saveGame("prizeList");
 		}

@@ -174,9 +174,8 @@ public class Profile {
 			
 			colorIndex = ls.readInt();
 			
-			// This checks the static current version, not the save's version, so a field is read
-			// here even for saves older than 8.
-			if (Profile.version >= 8){
+			// Saves older than 8 have no isOnTable field.
+			if (version >= 8){
 				isOnTable = ls.readInt() == 1;
 			}
 			

@@ -36,11 +36,12 @@ public class TBoxFly : MonoBehaviour {
 			return;
         }
 		
-        // Fraction runs from 0 toward 1; e.g. time 0.5, elapsed 0.25 gives 0.5, scale 0.55.
+        elpasedTime += Time.deltaTime;
+        // Fraction runs up to 1 (Lerp clamps it), so the last frame reaches the target; e.g.
+        // time 0.5, elapsed 0.25 gives 0.5, scale 0.55.
         float fraction = (float)elpasedTime / time;
         transform.localScale = Vector3.Lerp(fromScale, toScale, fraction);
 		transform.localPosition = Vector3.Lerp (from, to, fraction);
-        elpasedTime += Time.deltaTime;
 	}
 
 }

@@ -37,7 +37,7 @@ public class UITool {
 	{
 		int depth = MIN_DEPTH;
 		if(dialogs.Count>0){
-			depth = lastDepth;
+			depth = lastDepth + MIN_DEPTH;
 		}
 		addDepth(o, depth);
 		lastDepth = depth ;

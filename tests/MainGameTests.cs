@@ -154,6 +154,12 @@ public class MainGameTests
 		Engine.Run(8f);
 		Program.Command("bingo");
 		Assert.Equal(516f, p.comboPoint);
+
+		// Falls within one second (two of these three) draw different chances.
+		HashSet<float> draws = new HashSet<float>();
+		for (int i = 0; i < 3; i++, draws.Add(Random.value))
+			Program.Command("bingo");
+		Assert.Equal(3, draws.Count);
 	}
 
 	[Fact]

@@ -92,6 +92,9 @@ public class ServicesTests
 		Assert.Equal(77, core.getSkuDetail(sku + "coin77").Coins);
 		Assert.Contains(Android.Errors, e => e.Contains("invalid sku title: " + sku + "gold"));
 		Assert.Equal(new[] { 1, 35 }, new[] { core.Profile.RemoveAdd, core.Profile.Cash });
+		// The later dialog is drawn above the first.
+		int[] depths = Engine.SceneObjects.Where(g => g.name == "MSBLabel").Select(g => g.GetComponent<UILabel>().depth).ToArray();
+		Assert.True(depths[1] > depths[0]);
 		Play.Click("BTN_OK");
 		Play.Click("BTN_OK");
 		Play.Click("las_vegas");
@@ -234,7 +237,7 @@ public class ServicesTests
 		Engine.Run(0.5f);
 		Assert.InRange(fly.localScale.x, 0.45f, 0.65f);
 		Engine.Run(0.6f);
-		Assert.InRange(fly.localScale.x, 0.97f, 1f);
+		Assert.Equal(1f, fly.localScale.x);
 
 		// The offer timer: hh:mm:ss, its callback once at zero.
 		UITool.showDialog("UI/SpecialOfferDialog");

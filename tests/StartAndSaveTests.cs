@@ -65,6 +65,25 @@ public class StartAndSaveTests
 		Assert.Equal(321, Core.Instance.Profile.Coins);
 		Assert.Equal("Failed to load game, using old profile.", Play.Label("MSBLabel"));
 
+		// A stage saved before version 8 has no isOnTable field; the stage after it still loads.
+		MemoryStream old = new MemoryStream();
+		IOUtil.SaveStream ss = new IOUtil.SaveStream(old);
+		ss.writeInt(1);
+		ss.writeInt(1);
+		ss.writeString("coin1");
+		for (int i = 0; i < 8; i++)
+			ss.writeInt(0); // position, rotation, colour: no isOnTable
+		ss.writeInt(0);
+		ss.writeInt(-1);
+		old.Position = 0;
+		IOUtil.LoadStream ls = new IOUtil.LoadStream(old);
+		Profile.StageInfo[] stages = { new Profile.StageInfo(), new Profile.StageInfo() };
+		stages[0].Load(ls, 7);
+		stages[1].Load(ls, 7);
+		Assert.Equal("coin1", stages[0].sprites[0].name);
+		Assert.False(stages[1].unlocked);
+		Assert.Null(stages[1].sprites);
+
 		Core.Instance.resetGame();
 		Assert.False(File.Exists(Play.SavePath));
 		Assert.True(Engine.QuitRequested);
